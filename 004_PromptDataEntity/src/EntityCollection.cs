@@ -52,6 +52,10 @@ namespace Prompt.Data.Entity {
 			}
 		}
 
+		internal void RemoveEntity(object primaryValue, PropertyGetter primaryGetter) {
+			_entityEntries.RemoveAll(obj => primaryGetter(obj).Equals(primaryValue));
+		}
+
 		internal void LoadAllEntities(Table<TEntity> table) {
 			if (table == null) {
 				throw new ArgumentNullException("table");

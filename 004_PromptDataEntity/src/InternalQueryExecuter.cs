@@ -8,6 +8,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Threading.Tasks;
+using Prompt.Framework.Converter;
 
 namespace Prompt.Data.Entity
 {
@@ -702,9 +703,8 @@ namespace Prompt.Data.Entity
                     var valueExpr = Expression.Call(parameterReader, isDbNullExpr, Expression.Constant(map.Ordinal));
                     var readValueExpr = Expression.Call(parameterReader, getValueExpr, Expression.Constant(map.Ordinal));
                     // A DBNull becomes default(T) for the property type. Any other value is
-                    // unboxed or cast to the property type, which can fail for types that differ
-                    // only after conversion.
-                    var propValueExpression = Expression.Condition(valueExpr, Expression.Default(map.Type), Expression.Convert(readValueExpr, map.Type));
+                    // converted to the property type, so an Int64 column fills an int property.
+                    var propValueExpression = Expression.Condition(valueExpr, Expression.Default(map.Type), ConvertValue(readValueExpr, map.Type));
                     var propBindExpression = Expression.Bind(map.Property, propValueExpression);
                     memberBindings.Add(propBindExpression);
                 }
@@ -724,14 +724,13 @@ namespace Prompt.Data.Entity
                 // and DBNull becomes default(T).
                 var valueExpr = Expression.Call(parameterReader, isDbNullExpr, Expression.Constant(0));
                 var readValueExpr = Expression.Call(parameterReader, getValueExpr, Expression.Constant(0));
-                var callAdd = Expression.IfThenElse(valueExpr, Expression.Call(resultExpr, listAddExpr, Expression.Default(elementType)), Expression.Call(resultExpr, listAddExpr, Expression.Convert(readValueExpr, elementType)));
+                var callAdd = Expression.IfThenElse(valueExpr, Expression.Call(resultExpr, listAddExpr, Expression.Default(elementType)), Expression.Call(resultExpr, listAddExpr, ConvertValue(readValueExpr, elementType)));
                 callAddAndBreakExperession = Expression.IfThenElse(checkmoreRead, callAdd, Expression.Break(blockReturnLabel, resultExpr));
             }
 
             var loopExpr = Expression.Loop(callAddAndBreakExperession, blockReturnLabel);
-            // The reader is disposed only after the loop ends normally. If a conversion throws,
-            // the reader is not disposed here.
-            var blockExpression = Expression.Block(loopExpr, disposeBlock, resultExpr);
+            // The reader is disposed even when a conversion throws.
+            var blockExpression = Expression.TryFinally(Expression.Block(loopExpr, resultExpr), disposeBlock);
 
             var queryable = Expression.Lambda<Func<DbDataReader, IEnumerable>>(blockExpression, parameterReader);
             return queryable.Compile().Invoke(dataReader);
@@ -849,8 +848,7 @@ namespace Prompt.Data.Entity
                 var typeProps = typeof(TElement).GetProperties();
 
                 // Unlike the non-generic overload, this join matches on the name only. A column
-                // whose type differs from the property type is still bound, and the cast at run
-                // time can throw InvalidCastException.
+                // whose type differs from the property type is still bound and converted.
                 var colPropMaps = dtCols.Join(typeProps, dtcol => dtcol.Name,
                     typeProp => typeProp.Name,
                     (dtcol, typeProp) => new
@@ -871,7 +869,7 @@ namespace Prompt.Data.Entity
                 {
                     var valueExpr = Expression.Call(parameterReader, isDbNullExpr, Expression.Constant(map.Ordinal));
                     var readValueExpr = Expression.Call(parameterReader, getValueExpr, Expression.Constant(map.Ordinal));
-                    var propValueExpression = Expression.Condition(valueExpr, Expression.Default(map.PropertyType), Expression.Convert(readValueExpr, map.PropertyType));
+                    var propValueExpression = Expression.Condition(valueExpr, Expression.Default(map.PropertyType), ConvertValue(readValueExpr, map.PropertyType));
                     var propBindExpression = Expression.Bind(map.Property, propValueExpression);
                     memberBindings.Add(propBindExpression);
                 }
@@ -887,12 +885,12 @@ namespace Prompt.Data.Entity
             {
                 var valueExpr = Expression.Call(parameterReader, isDbNullExpr, Expression.Constant(0));
                 var readValueExpr = Expression.Call(parameterReader, getValueExpr, Expression.Constant(0));
-                var callAdd = Expression.IfThenElse(valueExpr, Expression.Call(resultExpr, listAddExpr, Expression.Default(typeof(TElement))), Expression.Call(resultExpr, listAddExpr, Expression.Convert(readValueExpr, typeof(TElement))));
+                var callAdd = Expression.IfThenElse(valueExpr, Expression.Call(resultExpr, listAddExpr, Expression.Default(typeof(TElement))), Expression.Call(resultExpr, listAddExpr, ConvertValue(readValueExpr, typeof(TElement))));
                 callAddAndBreakExperession = Expression.IfThenElse(checkmoreRead, callAdd, Expression.Break(blockReturnLabel, resultExpr));
             }
 
             var loopExpr = Expression.Loop(callAddAndBreakExperession, blockReturnLabel);
-            var blockExpression = Expression.Block(loopExpr, disposeBlock, resultExpr);
+            var blockExpression = Expression.TryFinally(Expression.Block(loopExpr, resultExpr), disposeBlock);
 
             var queryable = Expression.Lambda<Func<DbDataReader, List<TElement>>>(blockExpression, parameterReader);
             return queryable.Compile().Invoke(dataReader);
@@ -904,6 +902,11 @@ namespace Prompt.Data.Entity
             {
                 return SqlQuery<TElement>(dataReader);
             });
+        }
+        private static Expression ConvertValue(Expression value, Type type)
+        {
+            var convertTo = typeof(ObjectConverter).GetMethod(nameof(ObjectConverter.ConvertTo), new[] { typeof(object), typeof(Type) });
+            return Expression.Convert(Expression.Call(convertTo, value, Expression.Constant(type, typeof(Type))), type);
         }
         #endregion Reader
 
@@ -924,7 +927,7 @@ namespace Prompt.Data.Entity
         {
             if (isDisposed)
             {
-                throw new ObjectDisposedException(nameof(QueryExecuter));
+                throw new ObjectDisposedException(nameof(InternalQueryExecuter));
             }
         }
 

@@ -12,14 +12,14 @@ namespace Prompt.Data.Entity
         private readonly bool primary;
 
         internal MemberConfiguration(PropertyGetter propertyGetter,
-            PropertySetter propertySetter, PropertyInfo propertyInfo, int length = 0, bool primary = false)
+            PropertySetter propertySetter, PropertyInfo propertyInfo, int length = 0, bool isPrimaryKey = false)
         {
             this.propertyGetter = propertyGetter;
             this.propertySetter = propertySetter;
             this.propertyInfo = propertyInfo;
             this.length = length;
             this.name = propertyInfo.Name;
-            this.primary = primary;
+            this.primary = isPrimaryKey;
         }
 
         public string Name

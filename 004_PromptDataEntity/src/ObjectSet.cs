@@ -150,6 +150,7 @@ namespace Prompt.Data.Entity
         {
             using (IQueryExecuter queryExecuter = this.Context.BeingQueryExecuter())
             {
+                var added = new List<object>();
                 foreach (EntityEntry entityEntry in this.Context.ObjectStateManager.GetEntityEntries(this.EntityConfiguration.Type))
                 {
                     switch (entityEntry.State)
@@ -157,6 +158,7 @@ namespace Prompt.Data.Entity
                         case EntityState.Added:
                             DbCommand dbCommand = this.QueryProvider.CreateInsertCommand(entityEntry.Entity);
                             queryExecuter.AddCommand(dbCommand);
+                            added.Add(entityEntry.Entity);
                             entityEntry.State = EntityState.Unchanged;
                             break;
                         case EntityState.Modified:
@@ -175,6 +177,14 @@ namespace Prompt.Data.Entity
                     }
                 }
                 queryExecuter.ExecuteCommands(true);
+                // Reads the new keys back as Table.Add does: the inserts ran in order, so the last
+                // one holds MAX(key) and each earlier one the key before it.
+                if (added.Count > 0 && !this.EntityConfiguration.EnableIdentityInsert)
+                {
+                    var primary = this.EntityConfiguration.PrimaryConfiguration;
+                    long max = Convert.ToInt64(queryExecuter.ExecuteScalar(this.QueryProvider.CreateMaxQuery(primary.Name)));
+                    for (int i = 0; i < added.Count; i++) primary.SetValue(added[i], max - added.Count + 1 + i);
+                }
             }
         }
 

@@ -445,7 +445,7 @@ namespace Prompt.Data.Entity
             if (entity == null) { throw new ArgumentNullException("entity"); }
             var command = table.QueryProvider.CreateDeleteCommand(entity);
             table.Context.ExecuteSqlCommand(command);
-
+            table.Local.RemoveEntity(table.Configuration.PrimaryConfiguration.GetValue(entity), table.Configuration.PrimaryConfiguration.GetValue);
         }
 
 

@@ -23,7 +23,8 @@ namespace Prompt.Data.Entity
             builder.AppendFormat("CREATE TABLE [{0}] (", entityConfiguration.TableName);
 
             var typeCode = Type.GetTypeCode(entityConfiguration.PrimaryConfiguration.PropertyInfo.PropertyType);
-            var columnType = GetDatabaseColumnType(typeCode);
+            // Only "integer PRIMARY KEY" is SQLite's auto-numbered rowid key.
+            var columnType = typeCode == TypeCode.Int32 ? "integer" : GetDatabaseColumnType(typeCode);
             builder.AppendFormat("[{0}] {1} PRIMARY KEY, ", entityConfiguration.PrimaryConfiguration.Name, columnType);
 
             foreach (var configuration in entityConfiguration.InsertConfigurations)
