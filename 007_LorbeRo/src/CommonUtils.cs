@@ -1,7 +1,6 @@
 using Ionic.Zip;
 using log4net;
 using Newtonsoft.Json;
-using Prompt;
 using LorbeRo.Compression;
 using LorbeRo.EdxUploads;
 using LorbeRo.Encryption;
@@ -111,8 +110,8 @@ namespace LorbeRo
             {
                 {
                     Configuration config = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PromptERP.exe.config") }, ConfigurationUserLevel.None);
-                    if (!String.IsNullOrWhiteSpace(Prompt.Utils.ToString(config.AppSettings.Settings[key]?.Value)))
-                        return Prompt.Utils.ToString(config.AppSettings.Settings[key]?.Value);
+                    if (!String.IsNullOrWhiteSpace(Utils.ToString(config.AppSettings.Settings[key]?.Value)))
+                        return Utils.ToString(config.AppSettings.Settings[key]?.Value);
                     else
                         return Value;
                 }
