@@ -242,7 +242,7 @@ namespace Prompt.Data.Entity
             if (table == null) { throw new ArgumentNullException("table"); }
 
             var maxVal = table.Max(table.Configuration.PrimaryConfiguration.Name);
-            if (maxVal != null)
+            if (maxVal != null && maxVal != DBNull.Value)
             {
                 var id = Convert.ToInt64(maxVal);
                 var query = table.QueryProvider.CreatePrimaryKeySelectQuery(maxVal);
@@ -270,7 +270,7 @@ namespace Prompt.Data.Entity
             if (table == null) { throw new ArgumentNullException("table"); }
 
             var maxVal = table.Max(table.Configuration.PrimaryConfiguration.Name);
-            if (maxVal != null)
+            if (maxVal != null && maxVal != DBNull.Value)
             {
                 var id = Convert.ToInt64(maxVal);
                 var query = table.QueryProvider.CreatePrimaryKeySelectQuery(maxVal);
