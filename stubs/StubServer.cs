@@ -40,6 +40,11 @@ namespace Stubs
         public string ReceivedFolder(string path) => Path.Combine(DataFolder, "Received", path.Trim('/').Replace('/', Path.DirectorySeparatorChar));
 
         /// <summary>
+        /// A user's end point: EndPoints/&lt;Workspace&gt;_&lt;Username&gt;.txt holds the IPUrl, then the password hash.
+        /// </summary>
+        public string EndPointFile(string workspace, string user) => Path.Combine(DataFolder, "EndPoints", workspace + "_" + user + ".txt");
+
+        /// <summary>
         /// Pending downloads of a kind: Downloads/&lt;Kind&gt;/&lt;BatchId&gt;.txt (sent encoded) or .plain (sent as it is).
         /// </summary>
         public string PendingFolder(string kind) => Path.Combine(DataFolder, "Downloads", kind);
@@ -102,6 +107,13 @@ namespace Stubs
                 else if (path == "/api/v2/EdxDownloads/ConfirmDownload" || path == "/api/v2/EdxDownloads/ConfirmDownloadManualReceipt")
                 {
                     Confirm(request.QueryString["BatchID"]);
+                    Answer(context.Response, 200, "true");
+                }
+                else if (path == "/api/v2/User/SetIPEndPoint")
+                {
+                    var query = request.QueryString;
+                    Directory.CreateDirectory(Path.Combine(DataFolder, "EndPoints"));
+                    File.WriteAllLines(EndPointFile(query["Workspace"], query["Username"]), new[] { query["IPUrl"], query["Password"] });
                     Answer(context.Response, 200, "true");
                 }
                 else if (path.StartsWith("/api/v2/EdxDownloads/"))

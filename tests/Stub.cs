@@ -31,7 +31,8 @@ namespace Back.Tests
         public static void UseProxy(string url)
         {
             Environment.SetEnvironmentVariable("http_proxy", url);
-            WebRequest.DefaultWebProxy = new WebProxy(url);
+            Environment.SetEnvironmentVariable("no_proxy", "127.0.0.1,localhost");
+            WebRequest.DefaultWebProxy = new WebProxy(url, true);
         }
 
         public static int FreePort()
@@ -57,6 +58,8 @@ namespace Back.Tests
             var folder = Server.ReceivedFolder(path);
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
         }
+
+        public static string DeadUrl => "http://127.0.0.1:" + FreePort() + "/";
 
         public static void Pending(string kind, string name, string content)
         {

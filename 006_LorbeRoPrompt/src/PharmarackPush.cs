@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading.Tasks;
 using RalnoLia.Core;
 using LorbeRo.Common;
-using RalnoLia.Model;
 using Newtonsoft.Json;
 using System.Linq;
 

@@ -1,22 +1,15 @@
 using log4net;
 using Newtonsoft.Json;
 using LorbeRo.Common;
-using LorbeRo.Common.JsonModel;
-using PromptEF.Data.Models;
-using PromptEF.Services.IModel;
 using System;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using static LorbeRo.Common.Constants;
-using static LorbeRo.Common.WebApi;
 using JsonIgnoreAttribute = Newtonsoft.Json.JsonIgnoreAttribute;
 using JsonPropertyAttribute = Newtonsoft.Json.JsonPropertyAttribute;
 using System.Net.NetworkInformation;
-using DbExtentionModel;
-using PromptEF.Data.Context;
 
 namespace LorbeRo.Prompt
 {

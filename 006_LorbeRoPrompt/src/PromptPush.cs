@@ -1,5 +1,4 @@
 using LorbeRo.Common;
-using LorbeRo.Common.Domain;
 using System;
 using System.IO;
 using System.Linq;
@@ -7,15 +6,11 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
-using LorbeRo.Common ;
 using RalnoLia.Core;
 using RalnoLia.Core.CompanyDomain;
-using RalnoLia.Core.Domain;
 using RalnoLia.Core.Infrastructure;
 using RalnoLia.Services;
-using LorbeRo.Common.Domain;
 using Newtonsoft.Json;
-using System.Data.SqlClient;
 
 
 namespace LorbeRo.Prompt
@@ -702,7 +697,7 @@ namespace LorbeRo.Prompt
                 if (!CommonUtils.FolderExist(folder)) return false;
                 Utils.InserLog("Uploading SSLiveStatements ...", "InfoSync");
 
-                var tempFolderName = CommonUtils.EnsureFolder(folder, "PROCESSD");
+                CommonUtils.EnsureFolder(folder, "PROCESSD");
                 // The pattern "UserId_*" needs the underscore, so "AB" does not pick up files for
                 // "ABC".
                 var files = System.IO.Directory.GetFiles(folder, UserId + "_*");
@@ -1093,7 +1088,7 @@ namespace LorbeRo.Prompt
                             {
                                 CommonUtils.EnsureFolder(Folder, "PROCESSD");
                                 CommonUtils.MoveFile(Folder, "PROCESSD", file);
-                                CommonUtils.Archive(folder + "\\PROCESSD");
+                                CommonUtils.Archive(Folder + "\\PROCESSD");
                             }
 
                         }
@@ -1120,7 +1115,7 @@ namespace LorbeRo.Prompt
                             {
                                 CommonUtils.EnsureFolder(Folder, "PROCESSD");
                                 CommonUtils.MoveFile(Folder, "PROCESSD", file);
-                                CommonUtils.Archive(folder + "\\PROCESSD");
+                                CommonUtils.Archive(Folder + "\\PROCESSD");
                             }
                         }
                         else

@@ -1,5 +1,4 @@
 using LorbeRo.Common;
-using Prompt.Utils;
 using System;
 using System.Threading.Tasks;
 using System.Net.Http;

@@ -1,9 +1,7 @@
 using Newtonsoft.Json;
 using RalnoLia.Core;
 using RalnoLia.Core.Infrastructure;
-using RalnoLia.Services.Models;
 using RalnoLia.Services;
-using RalnoLia.Core.Services;
 using LorbeRo.Common;
 using RalnoLia.Core.CompanyDomain;
 using System;
@@ -14,9 +12,6 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
-using RalnoLia.Core.StatementDomain;
-using RalnoLia.Core.InvoiceDomain;
-using RalnoLia.Core.OrderDomain;
 
 namespace LorbeRo.Prompt
 {
