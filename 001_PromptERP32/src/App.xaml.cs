@@ -6,12 +6,12 @@ using log4net.Config;
 
 using Prompt.Data.Entity;
 
-using PromptEF.Core;
-using PromptEF.Core.CompanyDomain;
-using PromptEF.Core.Configuration;
-using PromptEF.Core.Infrastructure;
-using PromptEF.Data;
-using PromptEF.Migrations.Views;
+using RalnoLia.Core;
+using RalnoLia.Core.CompanyDomain;
+using RalnoLia.Core.Configuration;
+using RalnoLia.Core.Infrastructure;
+using RalnoLia.Data;
+using RalnoLia.Migrations.Views;
 
 namespace PromptERP32
 {

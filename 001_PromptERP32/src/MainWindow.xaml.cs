@@ -7,12 +7,12 @@ using Prompt.Data.Entity;
 using log4net;
 using System.Diagnostics;
 using System.Configuration;
-using PromptEF.Core;
-using PromptEF.Core.Configuration;
-using PromptEF.Core.CompanyDomain;
-using PromptEF.Core.Infrastructure;
-using PromptEF.Migrations.Views;
-using PromptEF.Data;
+using RalnoLia.Core;
+using RalnoLia.Core.Configuration;
+using RalnoLia.Core.CompanyDomain;
+using RalnoLia.Core.Infrastructure;
+using RalnoLia.Migrations.Views;
+using RalnoLia.Data;
 
 
 namespace PromptERP32
@@ -84,7 +84,7 @@ namespace PromptERP32
             {
                 // The section comes from the copied configuration. "as" yields null if the section
                 // is missing or of another type.
-                PromptEFContext.Replace(PromptEFContext.CreateEngineInstance(ConfigurationManager.GetSection("BusinessConfig") as BusinessConfig));
+                RalnoLiaContext.Replace(RalnoLiaContext.CreateEngineInstance(ConfigurationManager.GetSection("BusinessConfig") as BusinessConfig));
 
                 Migrator migrator = new Migrator(App.CompanyId, App.YearId)
                 {
