@@ -11,6 +11,8 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using LorbeRo;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Stubs
 {
@@ -120,11 +122,87 @@ namespace Stubs
                 {
                     ServeDownload(context.Response, path.Substring("/api/v2/EdxDownloads/".Length));
                 }
+                else if (path == "/Orders")
+                {
+                    var orders = Directory.Exists(OrdersFolder(request.Headers["DISTRIBUTORAPIKEY"]))
+                        ? Directory.GetFiles(OrdersFolder(request.Headers["DISTRIBUTORAPIKEY"]), "*.json").OrderBy(f => f).Select(f => JToken.Parse(File.ReadAllText(f)))
+                        : Enumerable.Empty<JToken>();
+                    Answer(context.Response, 200, new JArray(orders).ToString());
+                }
+                else if (path == "/UpdateOrderStatus")
+                {
+                    var statuses = StoreJson(context.Response, path, body, false);
+                    if (statuses == null) return;
+                    var uploaded = Path.Combine(DataFolder, "Pharmarack", "Uploaded");
+                    Directory.CreateDirectory(uploaded);
+                    foreach (var status in statuses)
+                    {
+                        var order = Path.Combine(OrdersFolder(request.Headers["DISTRIBUTORAPIKEY"]), status.Value<string>("OrderNo") + ".json");
+                        if (File.Exists(order)) File.Move(order, Path.Combine(uploaded, Guid.NewGuid().ToString("N") + ".json"));
+                    }
+                    Answer(context.Response, 200, "true");
+                }
+                else if (PharmarackPaths.Contains(path) || path == "/api/v2/app/OrderHistory" || path == "/api/update-data-from-erp" || RetailIOPaths.Contains(path))
+                {
+                    if (StoreJson(context.Response, path, body, RetailIOPaths.Contains(path)) != null) Answer(context.Response, 200, "true");
+                }
+                else if (path == "/distributorStoreInvoices/myInvoices/usingFile")
+                {
+                    var zip = FilePart(body, request.ContentType);
+                    using (var archive = Ionic.Zip.ZipFile.Read(new MemoryStream(zip)))
+                    using (var entry = new MemoryStream())
+                    {
+                        archive.Entries.First().Extract(entry);
+                        if (StoreJson(context.Response, path, entry.ToArray(), true) != null) Answer(context.Response, 200, "true");
+                    }
+                }
                 else
                 {
                     Answer(context.Response, 404, "No such service: " + path);
                 }
             }
+        }
+
+        private static readonly string[] PharmarackPaths = { "/GetFirms", "/GetParty", "/GetProducts", "/GetProductsStock", "/Outstanding", "/GetSalesmans", "/GetSchemes", "/OrderProcessedStatus", "/GetInvoices", "/GetInvoiceDetails" };
+
+        private static readonly string[] RetailIOPaths = { "/distributorStoreRetailers/myRetailers", "/distributorStoreProducts/myProducts", "/distributorStoreInventory/myInventory", "/distributorStoreScheme/myScheme", "/distributorStoreOrders/myOrders" };
+
+        /// <summary>
+        /// Pending Pharmarack orders of a distributor key: Pharmarack/Orders/&lt;key&gt;/&lt;OrderNo&gt;.json.
+        /// </summary>
+        public string OrdersFolder(string key) => Path.Combine(DataFolder, "Pharmarack", "Orders", key ?? "");
+
+        /// <summary>
+        /// Stores a JSON array, or for Retail.io an object whose "data" is an array, and returns the
+        /// array; anything else answers 500 "Improper File!" and gives null.
+        /// </summary>
+        private JArray StoreJson(HttpListenerResponse response, string path, byte[] body, bool wrapped)
+        {
+            var text = Encoding.UTF8.GetString(body);
+            JToken json;
+            try { json = JToken.Parse(text); }
+            catch (JsonException) { json = null; }
+            var array = (wrapped ? (json as JObject)?["data"] : json) as JArray;
+            if (array == null)
+            {
+                Answer(response, 500, "Improper File! The body is not the expected JSON.");
+                return null;
+            }
+            Store(path, text);
+            return array;
+        }
+
+        /// <summary>
+        /// The content of the multipart part named "file".
+        /// </summary>
+        private static byte[] FilePart(byte[] body, string contentType)
+        {
+            var boundary = Encoding.ASCII.GetBytes("--" + contentType.Split(new[] { "boundary=" }, StringSplitOptions.None)[1].Trim('"'));
+            var text = Encoding.GetEncoding("ISO-8859-1").GetString(body);
+            var marker = Encoding.GetEncoding("ISO-8859-1").GetString(boundary);
+            var part = text.Split(new[] { marker }, StringSplitOptions.None).First(p => p.Contains("name=file") || p.Contains("name=\"file\""));
+            var content = part.Substring(part.IndexOf("\r\n\r\n") + 4);
+            return Encoding.GetEncoding("ISO-8859-1").GetBytes(content.Substring(0, content.Length - 2));
         }
 
         /// <summary>
