@@ -19,7 +19,9 @@ namespace Prompt.Data.Entity
             var primaryConfiguration = entityConfiguration.PrimaryConfiguration;
             var primaryConfigurationTypeCode = Type.GetTypeCode(primaryConfiguration.PropertyInfo.PropertyType);
             var primaryConfigurationType = GetDatabaseColumnType(primaryConfigurationTypeCode);
-            sqlBuilder.AppendFormat("[{0}] {1} PRIMARY KEY, ", primaryConfiguration.Name, primaryConfigurationType);
+            // Without identity insert the key is left out of inserts, so the server numbers it.
+            var identity = !entityConfiguration.EnableIdentityInsert && (primaryConfigurationType == "integer" || primaryConfigurationType == "bigint") ? " IDENTITY(1,1)" : "";
+            sqlBuilder.AppendFormat("[{0}] {1}{2} PRIMARY KEY, ", primaryConfiguration.Name, primaryConfigurationType, identity);
 
             foreach (var configuration in entityConfiguration.InsertConfigurations)
             {
@@ -56,7 +58,7 @@ namespace Prompt.Data.Entity
                 case TypeCode.DateTime:
                     return "DateTime";
                 case TypeCode.Decimal:
-                    return "decimal";
+                    return "decimal(18, 4)";
                 case TypeCode.Double:
                     return "float";
                 case TypeCode.Int16:

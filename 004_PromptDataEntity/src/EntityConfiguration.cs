@@ -70,6 +70,10 @@ namespace Prompt.Data.Entity {
 			foreignKeyConfigurations.ForEach(foreignKey => foreignKey.SetForeignKey(entity));
 		}
 
+		internal void SetForeignKeyEntities(object entity, ObjectContext context) {
+			foreignKeyConfigurations.ForEach(foreignKey => foreignKey.SetForeignKey(entity, context));
+		}
+
 		public Type Type {
 			get { return type; }
 		}
@@ -102,9 +106,9 @@ namespace Prompt.Data.Entity {
 
 		/// <summary>
 		/// Every mapped member must have a column of the same name in the row, or the indexer
-		/// throws.
+		/// throws. Linked records are read through the given context.
 		/// </summary>
-		internal object Translate(DataRow row) {
+		internal object Translate(DataRow row, ObjectContext context) {
 			if (row == null) {
 				throw new ArgumentNullException(nameof(row));
 			}
@@ -118,7 +122,7 @@ namespace Prompt.Data.Entity {
 
 			// Linked entities are loaded after all columns are set, since the foreign-key value is
 			// read from the new entity.
-			SetForeignKeyEntities(entity);
+			SetForeignKeyEntities(entity, context);
 
 			return entity;
 		}

@@ -21,6 +21,13 @@ namespace Prompt.Data.Entity {
 		/// property.
 		/// </summary>
 		public void SetForeignKey(object entity) {
+			SetForeignKey(entity, table.Context);
+		}
+
+		/// <summary>
+		/// Loads the linked record through the given context, the one whose table is reading the entity.
+		/// </summary>
+		internal void SetForeignKey(object entity, ObjectContext context) {
 			if (entity == null) {
 				throw new ArgumentNullException("entity");
 			}
@@ -31,15 +38,16 @@ namespace Prompt.Data.Entity {
 				return;
 			}
 
-			var query = table.QueryProvider.CreateSelectQuery(configuration.PrimaryConfiguration.Name, foreignKeyValue);
-			var dataTable = table.Context.ExecuteDataTable(query);
+			var linkedTable = context.GetTable(configuration.Type);
+			var query = linkedTable.QueryProvider.CreateSelectQuery(configuration.PrimaryConfiguration.Name, foreignKeyValue);
+			var dataTable = context.ExecuteDataTable(query);
 
 			// With no matching row the navigation property is left unchanged.
 			if (dataTable.Rows.Count > 0) {
 				var row = dataTable.Rows[0];
 				// Translate also loads the linked record's own foreign keys, so a chain of links
 				// costs one query each.
-				var foreignKeyEntity = configuration.Translate(row);
+				var foreignKeyEntity = configuration.Translate(row, context);
 				foreignKeySetter(entity, foreignKeyEntity);
 			}
 		}

@@ -703,7 +703,7 @@ namespace Prompt.Data.Entity
                     var valueExpr = Expression.Call(parameterReader, isDbNullExpr, Expression.Constant(map.Ordinal));
                     var readValueExpr = Expression.Call(parameterReader, getValueExpr, Expression.Constant(map.Ordinal));
                     // A DBNull becomes default(T) for the property type. Any other value is
-                    // converted to the property type, so an Int64 column fills an int property.
+                    // converted to the property type, whose type the join above already matched.
                     var propValueExpression = Expression.Condition(valueExpr, Expression.Default(map.Type), ConvertValue(readValueExpr, map.Type));
                     var propBindExpression = Expression.Bind(map.Property, propValueExpression);
                     memberBindings.Add(propBindExpression);
@@ -903,6 +903,7 @@ namespace Prompt.Data.Entity
                 return SqlQuery<TElement>(dataReader);
             });
         }
+
         private static Expression ConvertValue(Expression value, Type type)
         {
             var convertTo = typeof(ObjectConverter).GetMethod(nameof(ObjectConverter.ConvertTo), new[] { typeof(object), typeof(Type) });

@@ -183,7 +183,10 @@ namespace Prompt.Data.Entity
                 {
                     var primary = this.EntityConfiguration.PrimaryConfiguration;
                     long max = Convert.ToInt64(queryExecuter.ExecuteScalar(this.QueryProvider.CreateMaxQuery(primary.Name)));
-                    for (int i = 0; i < added.Count; i++) primary.SetValue(added[i], max - added.Count + 1 + i);
+                    for (int i = 0; i < added.Count; i++)
+                    {
+                        primary.SetValue(added[i], max - added.Count + 1 + i);
+                    }
                 }
             }
         }

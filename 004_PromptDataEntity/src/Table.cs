@@ -35,7 +35,7 @@ namespace Prompt.Data.Entity
         {
             if (row == null) { throw new ArgumentNullException("row"); }
 
-            var o = this.entityConfiguration.Translate(row);
+            var o = this.entityConfiguration.Translate(row, this.context);
             var entity = (TEntity)o;
             return entity;
         }
@@ -80,7 +80,7 @@ namespace Prompt.Data.Entity
         {
             if (row == null) { throw new ArgumentNullException("row"); }
 
-            var o = this.entityConfiguration.Translate(row);
+            var o = this.entityConfiguration.Translate(row, this.context);
             return o;
         }
 

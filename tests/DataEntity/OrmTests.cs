@@ -63,7 +63,6 @@ namespace Back.Tests.DataEntity
         public Table<Party> Parties => GetTable<Party>();
     }
 
-    /// <summary>The model binds its links to the first context of its type, so only one test opens this one.</summary>
     [DbConfigurationType(typeof(SQLiteConfiguration))]
     public class LinkedPartyDatabase : PartyDatabase
     {
@@ -112,6 +111,8 @@ namespace Back.Tests.DataEntity
             var sql = new SqlPartyDatabase().CreateDatabaseScript();
             Assert.Contains("CREATE TABLE [Party]", sql);
             Assert.DoesNotContain("COLLATE NOCASE", sql);
+            Assert.Contains("[Id] integer IDENTITY(1,1) PRIMARY KEY", sql);
+            Assert.Contains("[Balance] decimal(18, 4) NOT NULL", sql);
         }
 
         [Fact]
@@ -153,6 +154,13 @@ namespace Back.Tests.DataEntity
             db.Parties.Add(NewParty("Alpha"));
             using (var linked = new LinkedPartyDatabase(folder.File("party.db")))
                 Assert.Equal("Retail", linked.Parties.FindAll("Id = 1").Single().Group.Name);
+            // A later instance of the type, on another file, reads the links through its own context.
+            File.Copy(folder.File("party.db"), folder.File("other.db"));
+            using (var other = new LinkedPartyDatabase(folder.File("other.db")))
+            {
+                other.ExecuteSqlCommand("UPDATE PartyGroup SET Name = 'Stockist'");
+                Assert.Equal("Stockist", other.Parties.FindAll("Id = 1").Single().Group.Name);
+            }
         }
 
         [Fact]
