@@ -810,6 +810,7 @@ namespace LorbeRo.Prompt
                                                 IGSTAmount = Utils.ToDouble(row["IGSTAmount"]),
                                                 ProductDiscountAmount = Utils.ToDouble(row["Amount"]),
                                             });
+                                            j++;
                                         }
                                         // Every line item is attached to the single status entry
                                         // built from the first row.

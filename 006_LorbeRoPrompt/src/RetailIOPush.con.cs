@@ -540,6 +540,8 @@ namespace LorbeRo.Prompt
                                                 // Load the file content
                                                 var streamContent = new StreamContent(File.OpenRead(Path.Combine(Folder, ZipFileName)));
                                                 var fileBytes = streamContent.ReadAsByteArrayAsync().Result;
+                                                // Closes the zip, so that it can be moved to PROCESSD.
+                                                streamContent.Dispose();
                                                 log.InfoFormat("RetailIO Outstanding Content Length:{0}", fileBytes.Length);
 
                                                 // Create ByteArrayContent from the file content

@@ -58,11 +58,12 @@ namespace LorbeRo
         }
 
         /// <summary>
-        /// A value that is not a date throws.
+        /// Read day-first (en-GB), as the project writes its dates; ISO dates read too. A value that
+        /// is not a date throws.
         /// </summary>
         public static DateTime ToDateTime(object value)
         {
-            return value is DateTime date ? date : DateTime.Parse(ToString(value), CultureInfo.InvariantCulture);
+            return value is DateTime date ? date : DateTime.Parse(ToString(value), CultureInfo.GetCultureInfo("en-GB"));
         }
     }
 }

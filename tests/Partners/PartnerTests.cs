@@ -23,11 +23,12 @@ namespace Back.Tests.Partners
         const string Products = "ProductCode|ProductName|ProductPack|MRP|PTR|PTS|DivisionName|DivisionCode|CompanyName|CompanyCode|HSN|Closing|deleted\r\n"
             + "P1|Paracetamol 500|10 TAB|25.5|20|18|Pain|D1|Acme|A1|3004|120|0";
         const string Stock = "ProductCode|Closing\r\nP1|42";
-        const string Outstanding = "CustomerCode|DocumentDate|DocumentNumber|Amount|PendingAmount\r\nC1|2024-04-01|INV1|100|40\r\nC1|2024-04-02|INV2|250.5|250.5";
+        const string Outstanding = "CustomerCode|DocumentDate|DocumentNumber|Amount|PendingAmount\r\nC1|01/04/2024|INV1|100|40\r\nC1|16/04/2024|INV2|250.5|250.5";
         const string Salesmen = "UserCode|UserName\r\nS1|Amit";
-        const string Schemes = "ProductCode|SchemePercentage|Quantity|FreeQuantity|SchemeStartDate|SchemeExpiryDate\r\nP1|0|10|1|2024-04-01|2024-06-30";
+        const string Schemes = "ProductCode|SchemePercentage|Quantity|FreeQuantity|SchemeStartDate|SchemeExpiryDate\r\nP1|0|10|1|01/04/2024|30/06/2024";
         const string Invoices = "BuyerID|BuyerCode|BillNumber|BillDate|OrderNumber|OrderDate|Discount|DiscountAmount|NetInvoiceAmount|SupplierProductName|SupplierProductCode|Quantity|FreeQuantity|Rate|MRP|Batch|Expiry|SGST|SGSTAmount|CGST|CGSTAmount|IGST|IGSTAmount|Amount\r\n"
-            + "C1|C1|B100|2024-04-05|O9|2024-04-04|0|0|236|Paracetamol 500|P1|10|1|20|25.5|BT1|12/26|6|12|6|12|0|0|236";
+            + "C1|C1|B100|16/04/2024|O9|15/04/2024|0|0|236|Paracetamol 500|P1|10|1|20|25.5|BT1|12/26|6|12|6|12|0|0|236\r\n"
+            + "C1|C1|B100|16/04/2024|O9|15/04/2024|0|0|236|Cetirizine 10|P2|5|0|8|12|BT2|01/27|6|2|6|2|0|0|40";
 
         /// <summary>Writes the user's export file, runs the upload and returns what the stub received at the path.</summary>
         async Task<JArray> Upload(string extension, string content, Func<Task<bool>> upload, string path, bool wrapped = false)
@@ -91,7 +92,7 @@ namespace Back.Tests.Partners
         public async Task Pharmarack_SchemeOffers_send_quantity_schemes()
         {
             var sent = await Upload(".sch", Schemes, () => new PharmarackPush().SchemeOffers(Url, "Pharmarack", user, "pw", null), "GetSchemes");
-            Assert.Equal(("P1", "10+1", "2024-04-01"), ((string)sent.Single()["ProductCode"], (string)sent[0]["Scheme"], (string)sent[0]["SchemeFrom"]));
+            Assert.Equal(("P1", "10+1", "01/04/2024"), ((string)sent.Single()["ProductCode"], (string)sent[0]["Scheme"], (string)sent[0]["SchemeFrom"]));
         }
 
         [Fact]
@@ -100,9 +101,11 @@ namespace Back.Tests.Partners
             Stub.Forget("OrderProcessedStatus");
             Stub.Forget("GetInvoices");
             var lines = await Upload(".invx", Invoices, () => new PharmarackPush().Invoices(Url, "Pharmarack", user, "pw", null), "GetInvoiceDetails");
-            Assert.Equal(("P1", 20.0, "BT1"), ((string)lines.Single()["ProductCode"], (double)lines[0]["Rate"], (string)lines[0]["BatchNo"]));
+            Assert.Equal(new[] { "P1", "P2" }, lines.Select(x => (string)x["ProductCode"]));
+            Assert.Equal((20.0, "BT1", "2024-04-16 00:00:00"), ((double)lines[0]["Rate"], (string)lines[0]["BatchNo"], (string)lines[0]["InvoiceDate"]));
             var status = JArray.Parse(Stub.Received("OrderProcessedStatus").Single()).Single();
-            Assert.Equal(("O9", "04/04/2024", "P1"), ((string)status["OrderNo"], (string)status["OrderDate"], (string)status["OrderDetails"][0]["ItemDetailId"]));
+            Assert.Equal(("O9", "04/15/2024"), ((string)status["OrderNo"], (string)status["OrderDate"]));
+            Assert.Equal(new[] { "P1", "P2" }, status["OrderDetails"].Select(x => (string)x["ItemDetailId"]));
             Assert.Equal(236.0, (double)JArray.Parse(Stub.Received("GetInvoices").Single()).Single()["InvoiceAmount"]);
         }
 
@@ -157,13 +160,16 @@ namespace Back.Tests.Partners
             var sent = await Upload(".os", Outstanding, () => new RetailIOPush().Outstanding(Url, "RetailIO", user, "pw", null), "distributorStoreInvoices/myInvoices/usingFile", true);
             Assert.Equal(("C1", "290.50", "2"), ((string)sent.Single()["customerCode"], (string)sent[0]["totalOutstandingAmount"], (string)sent[0]["totalOutstandingBills"]));
             Assert.Equal(new[] { "INV1", "INV2" }, sent[0]["currentOutstanding"].Select(x => (string)x["invoiceNumber"]));
+            Assert.Equal(new[] { "2024-04-01", "2024-04-16" }, sent[0]["currentOutstanding"].Select(x => (string)x["invDate"]));
+            Assert.Single(Directory.GetFiles(Path.Combine(Export, "PROCESSD"), "*_Json_" + user + "_1_json.zip"));
+            Assert.Empty(Directory.GetFiles(Export, "*_Json_" + user + "_1_json.zip"));
         }
 
         [Fact]
         public async Task RetailIO_SchemeOffers_send_the_scheme()
         {
             var sent = await Upload(".sch", Schemes, () => new RetailIOPush().SchemeOffers(Url, "RetailIO", user, "pw", null), "distributorStoreScheme/myScheme", true);
-            Assert.Equal(("P1", "2024-06-30"), ((string)sent.Single()["distributorItemCode"], (string)sent[0]["SchemeUpto"]));
+            Assert.Equal(("P1", "30/06/2024"), ((string)sent.Single()["distributorItemCode"], (string)sent[0]["SchemeUpto"]));
         }
 
         [Fact]
