@@ -703,7 +703,7 @@ namespace Prompt.Data.Entity
                     var valueExpr = Expression.Call(parameterReader, isDbNullExpr, Expression.Constant(map.Ordinal));
                     var readValueExpr = Expression.Call(parameterReader, getValueExpr, Expression.Constant(map.Ordinal));
                     // A DBNull becomes default(T) for the property type. Any other value is
-                    // converted to the property type, whose type the join above already matched.
+                    // converted to the property type, which the join above matched to the column type.
                     var propValueExpression = Expression.Condition(valueExpr, Expression.Default(map.Type), ConvertValue(readValueExpr, map.Type));
                     var propBindExpression = Expression.Bind(map.Property, propValueExpression);
                     memberBindings.Add(propBindExpression);
