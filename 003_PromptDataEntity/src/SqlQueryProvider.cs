@@ -24,7 +24,8 @@ namespace Prompt.Data.Entity
         public SqlQueryProvider(EntityConfiguration entityConfiguration)
         {
             this.entityConfiguration = entityConfiguration;
-            this.tableName = entityConfiguration.TableName;
+            // Bracketed as the script generator writes it, so a reserved word or a space in the name works.
+            this.tableName = "[" + entityConfiguration.TableName + "]";
             var primaryConfiguration = entityConfiguration.PrimaryConfiguration;
             var insertConfigurations = entityConfiguration.InsertConfigurations;
             var insertConfigurationColumns = insertConfigurations.Select(x => $"[{x.Name}]").ToArray();
@@ -38,7 +39,7 @@ namespace Prompt.Data.Entity
             this.insertIdentityParameterizedFormat = "INSERT INTO " + this.tableName + "(" + string.Join(", ", insertIdentityConfigurationColumns) + ") VALUES(" + insertIdentityConfigurationParameters + ")";
 
             var combination = string.Join(", ", insertConfigurations.Select(x => "[" + x.Name + "]" + " = @" + x.Name));
-            this.updateParameterizedFormat = "UPDATE " + this.tableName + " SET " + combination + " WHERE " + primaryConfiguration.Name + " = @" + primaryConfiguration.Name;
+            this.updateParameterizedFormat = "UPDATE " + this.tableName + " SET " + combination + " WHERE [" + primaryConfiguration.Name + "] = @" + primaryConfiguration.Name;
 
             var list = new System.Collections.Generic.List<string>();
             foreach (var configuration in entityConfiguration.Configurations)
@@ -49,18 +50,32 @@ namespace Prompt.Data.Entity
             var fields = string.Join(", ", list.ToArray());
             this.selectFields = fields;
             this.select = "SELECT " + fields + " FROM " + this.tableName;
-            this.singleSelectFormat = "SELECT " + fields + " FROM " + this.tableName + " WHERE [" + primaryConfiguration.Name + "] = {0}";
+            this.singleSelectFormat = "SELECT " + fields + " FROM " + this.tableName + " WHERE [" + primaryConfiguration.Name + "] = @" + primaryConfiguration.Name;
         }
 
-        string IQueryProvider.CreateCountQuery() => "SELECT COUNT(*) FROM " + this.entityConfiguration.TableName;
-        string IQueryProvider.CreateFirstQuery() => string.Format("SELECT TOP 1 {0} FROM [{1}]", this.selectFields, this.tableName);
-        string IQueryProvider.CreatePrimaryKeySelectQuery(object primaryKey) => string.Format(this.singleSelectFormat, primaryKey);
+        string IQueryProvider.CreateCountQuery() => "SELECT COUNT(*) FROM " + this.tableName;
+        string IQueryProvider.CreateFirstQuery() => string.Format("SELECT TOP 1 {0} FROM {1}", this.selectFields, this.tableName);
         string IQueryProvider.CreateSelectQuery(string whereClause) => this.select + " WHERE " + whereClause;
-        string IQueryProvider.CreateFirstQuery(string whereClause) => string.Format("SELECT TOP 1 {0} FROM [{1}] WHERE {2}", this.selectFields, this.tableName, whereClause);
+        string IQueryProvider.CreateFirstQuery(string whereClause) => string.Format("SELECT TOP 1 {0} FROM {1} WHERE {2}", this.selectFields, this.tableName, whereClause);
         string IQueryProvider.CreateSelectQuery() => this.select;
         string IQueryProvider.CreateMaxQuery(string columnName) => $"SELECT MAX([{columnName}]) FROM {this.tableName}";
         string IQueryProvider.CreateSumQuery(string columnName) => $"SELECT SUM([{columnName}]) FROM {this.tableName}";
-        string IQueryProvider.CreateSelectQuery(string columnName, object value) => $"{this.select} WHERE [{columnName}] = {value}";
+
+        DbCommand IQueryProvider.CreatePrimaryKeySelectQuery(object primaryKey)
+        {
+            var command = this.factory.CreateCommand();
+            command.CommandText = this.singleSelectFormat;
+            command.AddParameter("@" + entityConfiguration.PrimaryConfiguration.Name, primaryKey);
+            return command;
+        }
+
+        DbCommand IQueryProvider.CreateSelectQuery(string columnName, object value)
+        {
+            var command = this.factory.CreateCommand();
+            command.CommandText = $"{this.select} WHERE [{columnName}] = @value";
+            command.AddParameter("@value", value);
+            return command;
+        }
 
         DbCommand IQueryProvider.CreateInsertCommand(object entity)
         {
@@ -117,7 +132,7 @@ namespace Prompt.Data.Entity
             }
 
             var command = this.factory.CreateCommand();
-            command.CommandText = $"DELETE FROM {this.entityConfiguration.TableName} WHERE {this.entityConfiguration.PrimaryConfiguration.Name} = @{this.entityConfiguration.PrimaryConfiguration.Name}";
+            command.CommandText = $"DELETE FROM {this.tableName} WHERE [{this.entityConfiguration.PrimaryConfiguration.Name}] = @{this.entityConfiguration.PrimaryConfiguration.Name}";
             command.AddParameter("@" + entityConfiguration.PrimaryConfiguration.Name, entityConfiguration.PrimaryConfiguration.GetValue(entity));
 
             return command;

@@ -79,7 +79,7 @@ namespace Prompt.Data.Entity
             }
 
             // Marking the context as created skips model building and the initializer. The
-            // configuration field stays null on this path.
+            // configuration field stays null on this path, so Initialize does nothing.
             _internalContext = objectContext;
             _isContextCreated = true;
         }
@@ -198,7 +198,7 @@ namespace Prompt.Data.Entity
             // | binds tighter than &&, so this reads initializer != null && (!_isContextCreated |
             // force). Without force it runs only while the context is not yet marked created,
             // which is the call made during the first model build.
-            if (configuration.DatabaseInitializer != null && !_isContextCreated | force)
+            if (configuration?.DatabaseInitializer != null && !_isContextCreated | force)
             {
                 configuration.DatabaseInitializer.Initialize(this);
             }
@@ -259,8 +259,15 @@ namespace Prompt.Data.Entity
                 if (disposing)
                 {
                     // This also disposes a context that was passed to the public constructor. If
-                    // no context exists yet, one is built first and then disposed.
-                    GetInternalContextWithCheck(nameof(Dispose)).Dispose();
+                    // no context exists yet, only the connection is disposed.
+                    if (_isContextCreated)
+                    {
+                        _internalContext.Dispose();
+                    }
+                    else
+                    {
+                        connection.Dispose();
+                    }
                 }
 
                 // The model is shared through _compiledModels, so it is only dropped here and not
@@ -292,33 +299,37 @@ namespace Prompt.Data.Entity
         private ObjectContext GetInternalContextWithCheck(string methodName)
         {
             CheckNotDispose();
-            if (!_isContextCreated)
+            // The lock keeps two first calls on other threads from building or adding one model twice.
+            lock (_compiledModels)
             {
-                // OnModelCreating runs once per runtime type. For example, the first instance of a
-                // subclass builds, caches and initializes the model. A second instance finds it
-                // cached and only creates a context, so the initializer does not run for it unless
-                // Initialize(true) is called.
-                if (!_compiledModels.TryGetValue(GetType(), out model))
+                if (!_isContextCreated)
                 {
-                    var builder = new DatabaseModelBuilder();
-                    // The result is cached for the type, so instance state read by an override
-                    // affects only the first instance built.
-                    OnModelCreating(builder);
-                    model = builder.Build();
-                    _compiledModels.Add(GetType(), model);
-                    _internalContext = model.CreateObjectContext(connection, configuration);
-                    // _isContextCreated is still false here, which lets Initialize(false) run the
-                    // initializer. Calls the initializer makes back into this instance see the
-                    // flag still false and the model already cached. They take the else branch and
-                    // replace _internalContext with a new context.
-                    Initialize(false);
-                }
-                else
-                {
-                    _internalContext = model.CreateObjectContext(connection, configuration);
-                }
+                    // OnModelCreating runs once per runtime type. For example, the first instance of a
+                    // subclass builds, caches and initializes the model. A second instance finds it
+                    // cached and only creates a context, so the initializer does not run for it unless
+                    // Initialize(true) is called.
+                    if (!_compiledModels.TryGetValue(GetType(), out model))
+                    {
+                        var builder = new DatabaseModelBuilder();
+                        // The result is cached for the type, so instance state read by an override
+                        // affects only the first instance built.
+                        OnModelCreating(builder);
+                        model = builder.Build();
+                        _compiledModels.Add(GetType(), model);
+                        _internalContext = model.CreateObjectContext(connection, configuration);
+                        // _isContextCreated is still false here, which lets Initialize(false) run the
+                        // initializer. Calls the initializer makes back into this instance see the
+                        // flag still false and the model already cached. They take the else branch and
+                        // keep the context made here.
+                        Initialize(false);
+                    }
+                    else
+                    {
+                        _internalContext = _internalContext ?? model.CreateObjectContext(connection, configuration);
+                    }
 
-                _isContextCreated = true;
+                    _isContextCreated = true;
+                }
             }
             if (_internalContext == null)
             {

@@ -166,9 +166,9 @@ namespace Prompt.Data.Entity {
 				throw new ArgumentNullException(nameof(name));
 			}
 
-			// Any value on or before 1 Jan 1975, including DateTime.MinValue from an unset field,
-			// is sent as NULL instead of the date.
-			if (value <= new DateTime(1975, 1, 1)) {
+			// Any value on or before 1 Jan 1753, the first day SQL Server's datetime holds,
+			// including DateTime.MinValue from an unset field, is sent as NULL instead of the date.
+			if (value <= new DateTime(1753, 1, 1)) {
 				command.AddParameter(name, DBNull.Value, DbType.DateTime);
 				return;
 			}
@@ -262,7 +262,8 @@ namespace Prompt.Data.Entity {
 			}
 
 			//parse value
-			var parsedValue = string.Empty;
+			// null and DBNull stay null, which AddParameter sends as SQL NULL.
+			string parsedValue = null;
 			if ((value != null) && (value != DBNull.Value)) {
 				// Trimming happens before truncation, so surrounding whitespace does not use up
 				// the length limit.

@@ -11,9 +11,9 @@ namespace Prompt.Data.Entity
         string CreateFirstQuery(string whereClause);
         string CreateCountQuery();
         /// <summary>
-        /// Builds a select of the single row that matches the given key value.
+        /// Builds a select of the single row that matches the given key value, passed as a parameter.
         /// </summary>
-        string CreatePrimaryKeySelectQuery(object primaryKey);
+        DbCommand CreatePrimaryKeySelectQuery(object primaryKey);
         DbCommand CreateInsertCommand(object entity);
         DbCommand CreateUpdateCommand(object entity);
         DbCommand CreateDeleteCommand(object entity);
@@ -21,6 +21,6 @@ namespace Prompt.Data.Entity
         string CreateSelectQuery(string whereClause);
         string CreateMaxQuery(string columnName);
         string CreateSumQuery(string columnName);
-        string CreateSelectQuery(string columnName, object value);
+        DbCommand CreateSelectQuery(string columnName, object value);
     }
 }

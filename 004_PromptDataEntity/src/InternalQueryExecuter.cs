@@ -530,7 +530,8 @@ namespace Prompt.Data.Entity
         /// <summary>
         /// The caller has to dispose the reader. For an owned connection,
         /// CommandBehavior.CloseConnection makes disposing the reader close the connection too. A
-        /// connection that was already open stays open.
+        /// connection that was already open stays open. A command that fails leaves no reader, so an
+        /// owned connection is closed here.
         /// </summary>
         public DbDataReader ExecuteReader(DbCommand command)
         {
@@ -541,11 +542,19 @@ namespace Prompt.Data.Entity
             CheckNotDispose();
             OpenConnection();
             command.Connection = connection;
-            if (!_shallModifyConnection)
+            try
             {
-                return command.ExecuteReader();
+                if (!_shallModifyConnection)
+                {
+                    return command.ExecuteReader();
+                }
+                return command.ExecuteReader(CommandBehavior.CloseConnection);
             }
-            return command.ExecuteReader(CommandBehavior.CloseConnection);
+            catch
+            {
+                CloseConnection();
+                throw;
+            }
         }
 
         public Task<DbDataReader> ExecuteReaderAsync(DbCommand command)

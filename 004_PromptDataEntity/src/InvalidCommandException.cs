@@ -24,6 +24,13 @@ namespace Prompt.Data.Entity
         protected InvalidCommandException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            this.Command = info.GetString(nameof(Command));
+        }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue(nameof(Command), this.Command);
         }
 
 

@@ -250,6 +250,12 @@ namespace Prompt.Data.Entity
             return QueryExecuter.ExecuteDataTable(sql);
         }
 
+        public DataTable ExecuteDataTable(DbCommand command)
+        {
+            CheckNotDispose();
+            return QueryExecuter.ExecuteDataTable(command);
+        }
+
         protected virtual void Dispose(bool disposing)
         {
             if (!isDisposed)

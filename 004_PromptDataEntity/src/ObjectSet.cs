@@ -92,7 +92,7 @@ namespace Prompt.Data.Entity
                 return (TEntity)((object)entityEntry.Entity);
             }
 
-            TEntity entity = this.Context.SqlQuery<TEntity>(this.QueryProvider.CreatePrimaryKeySelectQuery(primaryKey), new object[0]).FirstOrDefault<TEntity>();
+            TEntity entity = this.Context.QueryExecuter.SqlQuery<TEntity>(this.Context.QueryExecuter.ExecuteReader(this.QueryProvider.CreatePrimaryKeySelectQuery(primaryKey))).FirstOrDefault<TEntity>();
             if (entity != null)
             {
                 this.Context.ObjectStateManager.Attach(entity);
@@ -151,6 +151,8 @@ namespace Prompt.Data.Entity
             using (IQueryExecuter queryExecuter = this.Context.BeingQueryExecuter())
             {
                 var added = new List<object>();
+                // Entries are settled only once the batch has run, so a failed batch keeps its changes pending.
+                var settled = new List<EntityEntry>();
                 foreach (EntityEntry entityEntry in this.Context.ObjectStateManager.GetEntityEntries(this.EntityConfiguration.Type))
                 {
                     switch (entityEntry.State)
@@ -159,17 +161,17 @@ namespace Prompt.Data.Entity
                             DbCommand dbCommand = this.QueryProvider.CreateInsertCommand(entityEntry.Entity);
                             queryExecuter.AddCommand(dbCommand);
                             added.Add(entityEntry.Entity);
-                            entityEntry.State = EntityState.Unchanged;
+                            settled.Add(entityEntry);
                             break;
                         case EntityState.Modified:
                             DbCommand dbCommand3 = this.QueryProvider.CreateUpdateCommand(entityEntry.Entity);
                             queryExecuter.AddCommand(dbCommand3);
-                            entityEntry.State = EntityState.Unchanged;
+                            settled.Add(entityEntry);
                             break;
                         case EntityState.Deleted:
                             DbCommand dbCommand2 = this.QueryProvider.CreateDeleteCommand(entityEntry.Entity);
                             queryExecuter.AddCommand(dbCommand2);
-                            this.Context.ObjectStateManager.Detach(entityEntry.Entity);
+                            settled.Add(entityEntry);
                             break;
                         case EntityState.Detached:
                             this.Context.ObjectStateManager.Detach(entityEntry.Entity);
@@ -177,6 +179,17 @@ namespace Prompt.Data.Entity
                     }
                 }
                 queryExecuter.ExecuteCommands(true);
+                foreach (EntityEntry entityEntry in settled)
+                {
+                    if (entityEntry.State == EntityState.Deleted)
+                    {
+                        this.Context.ObjectStateManager.Detach(entityEntry.Entity);
+                    }
+                    else
+                    {
+                        entityEntry.State = EntityState.Unchanged;
+                    }
+                }
                 // Reads the new keys back as Table.Add does: the inserts ran in order, so the last
                 // one holds MAX(key) and each earlier one the key before it.
                 if (added.Count > 0 && !this.EntityConfiguration.EnableIdentityInsert)

@@ -244,7 +244,6 @@ namespace Prompt.Data.Entity
             var maxVal = table.Max(table.Configuration.PrimaryConfiguration.Name);
             if (maxVal != null && maxVal != DBNull.Value)
             {
-                var id = Convert.ToInt64(maxVal);
                 var query = table.QueryProvider.CreatePrimaryKeySelectQuery(maxVal);
                 var dataTable = table.Context.ExecuteDataTable(query);
 
@@ -272,7 +271,6 @@ namespace Prompt.Data.Entity
             var maxVal = table.Max(table.Configuration.PrimaryConfiguration.Name);
             if (maxVal != null && maxVal != DBNull.Value)
             {
-                var id = Convert.ToInt64(maxVal);
                 var query = table.QueryProvider.CreatePrimaryKeySelectQuery(maxVal);
                 var dataTable = table.Context.ExecuteDataTable(query);
 

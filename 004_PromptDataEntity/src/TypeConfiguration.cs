@@ -180,13 +180,14 @@ namespace Prompt.Data.Entity
             var getter = ExpressionFactory.CreatePropertyGetter(property);
             var setter = ExpressionFactory.CreatePropertySetter(property);
 
-            // Integer columns map to true only when the value is exactly 1; for example 2 or -1
-            // become false. Other non-DBNull values are passed to the setter as they are.
+            // Integer columns (int, long or short) map to true only when the value is exactly 1;
+            // for example 2 or -1 become false. Other non-DBNull values are passed to the setter
+            // as they are.
             var customSetter = new PropertySetter((s, v) =>
             {
-                if (v != null && v is int)
+                if (v is int || v is long || v is short)
                 {
-                    var qty = (int)v;
+                    var qty = Convert.ToInt64(v);
                     var bol = qty == 1;
                     setter(s, bol);
                 }
@@ -210,7 +211,7 @@ namespace Prompt.Data.Entity
             var getter = ExpressionFactory.CreatePropertyGetter(property);
             var setter = ExpressionFactory.CreatePropertySetter(property);
 
-            // Accepts a bool, or an int or long where only 1 means true. Any other non-DBNull
+            // Accepts a bool, or an int, long or short where only 1 means true. Any other non-DBNull
             // value, including null, goes straight to the setter, and DBNull leaves the property
             // unchanged.
             var customSetter = new PropertySetter((s, v) =>
@@ -226,9 +227,9 @@ namespace Prompt.Data.Entity
                     bool? bol = qty == 1;
                     setter(s, bol);
                 }
-                else if (v != null && v is long)
+                else if (v is long || v is short)
                 {
-                    long qty = (long)v;
+                    long qty = Convert.ToInt64(v);
                     bool? bol = qty == 1;
                     setter(s, bol);
                 }

@@ -19,7 +19,8 @@ namespace Prompt.Data.Entity
         public SQLiteQueryProvider(EntityConfiguration entityConfiguration)
         {
             this.entityConfiguration = entityConfiguration;
-            this.tableName = entityConfiguration.TableName;
+            // Bracketed as the script generator writes it, so a reserved word or a space in the name works.
+            this.tableName = "[" + entityConfiguration.TableName + "]";
 
             var primaryConfiguration = entityConfiguration.PrimaryConfiguration;
             var insertConfigurations = entityConfiguration.InsertConfigurations;
@@ -36,7 +37,7 @@ namespace Prompt.Data.Entity
             insertIdentityParameterizedFormat = "INSERT INTO " + tableName + "(" + string.Join(", ", realColumnNames) + ") VALUES(" + realParameters + ")";
 
             var joinedColumnNameAndParameters = string.Join(", ", insertConfigurations.Select(x => "[" + x.Name + "]" + " = @" + x.Name));
-            updateParameterizedFormat = "UPDATE " + tableName + " SET " + joinedColumnNameAndParameters + " WHERE " + primaryConfiguration.Name + " = @" + primaryConfiguration.Name;
+            updateParameterizedFormat = "UPDATE " + tableName + " SET " + joinedColumnNameAndParameters + " WHERE [" + primaryConfiguration.Name + "] = @" + primaryConfiguration.Name;
 
             var columnList = new System.Collections.Generic.List<string>();
 
@@ -49,7 +50,7 @@ namespace Prompt.Data.Entity
             this.selectFields = fields;
 
             select = "SELECT " + fields + " FROM " + tableName;
-            singleSelectFormat = "SELECT " + fields + " FROM " + tableName + " WHERE [" + primaryConfiguration.Name + "] = {0}";
+            singleSelectFormat = "SELECT " + fields + " FROM " + tableName + " WHERE [" + primaryConfiguration.Name + "] = @" + primaryConfiguration.Name;
         }
 
         /// <summary>
@@ -58,7 +59,7 @@ namespace Prompt.Data.Entity
         /// <returns>The queryable object.</returns>
         string IQueryProvider.CreateCountQuery()
         {
-            return "SELECT COUNT(*) FROM " + entityConfiguration.TableName;
+            return "SELECT COUNT(*) FROM " + tableName;
         }
 
         /// <summary>
@@ -75,9 +76,12 @@ namespace Prompt.Data.Entity
         /// </summary>
         /// <param name="primaryKey">The primary key.</param>
         /// <returns>The IQueryable object.</returns>
-        string IQueryProvider.CreatePrimaryKeySelectQuery(object primaryKey)
+        DbCommand IQueryProvider.CreatePrimaryKeySelectQuery(object primaryKey)
         {
-            return string.Format(singleSelectFormat, primaryKey);
+            var command = factory.CreateCommand();
+            command.CommandText = singleSelectFormat;
+            command.AddParameter("@" + entityConfiguration.PrimaryConfiguration.Name, primaryKey);
+            return command;
         }
 
         /// <summary>
@@ -135,9 +139,12 @@ namespace Prompt.Data.Entity
         /// <param name="columnName">The column name.</param>
         /// <param name="value">The value.</param>
         /// <returns>The query string.</returns>
-        string IQueryProvider.CreateSelectQuery(string columnName, object value)
+        DbCommand IQueryProvider.CreateSelectQuery(string columnName, object value)
         {
-            return string.Format("{0} WHERE [{1}] = {2}", select, columnName, value);
+            var command = factory.CreateCommand();
+            command.CommandText = string.Format("{0} WHERE [{1}] = @value", select, columnName);
+            command.AddParameter("@value", value);
+            return command;
         }
 
         /// <summary>
@@ -201,7 +208,7 @@ namespace Prompt.Data.Entity
                 throw new ArgumentNullException(nameof(entity));
 
             var command = factory.CreateCommand();
-            command.CommandText = string.Format("DELETE FROM {0} WHERE {1} = @{1}", entityConfiguration.TableName, entityConfiguration.PrimaryConfiguration.Name);
+            command.CommandText = string.Format("DELETE FROM {0} WHERE [{1}] = @{1}", tableName, entityConfiguration.PrimaryConfiguration.Name);
             command.AddParameter("@" + entityConfiguration.PrimaryConfiguration.Name, entityConfiguration.PrimaryConfiguration.GetValue(entity));
             return command;
         }

@@ -70,6 +70,44 @@ namespace Back.Tests.DataEntity
         protected override void OnModelCreating(DatabaseModelBuilder modelBuilder) => Map(modelBuilder).HasForeignKey(x => x.GroupId).Entity(x => x.Group);
     }
 
+    [DbConfigurationType(typeof(RalnoLia.Data.RalnoLiaConfiguration))]
+    public class InitializedPartyDatabase : PartyDatabase
+    {
+        public InitializedPartyDatabase(string file) : base(file) { }
+    }
+
+    public class DayRate
+    {
+        public DateTime Day { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class Bill
+    {
+        public int Id { get; set; }
+        public DateTime Day { get; set; }
+        public DayRate Rate { get; set; }
+    }
+
+    public class Voucher
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    [DbConfigurationType(typeof(SQLiteConfiguration))]
+    public class RateDatabase : Database
+    {
+        public RateDatabase(string file) : base(new SQLiteConnection("Data Source=" + file)) { }
+
+        protected override void OnModelCreating(DatabaseModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<DayRate>().ToTable("DayRate").PrimaryKey(x => x.Day).Property(x => x.Name, 50);
+            modelBuilder.Entity<Bill>().ToTable("Bill").PrimaryKey(x => x.Id).Property(x => x.Day).HasForeignKey(x => x.Day).Entity(x => x.Rate);
+            modelBuilder.Entity<Voucher>().ToTable("Voucher").PrimaryKey(x => x.Id).Property(x => x.Name, 50);
+        }
+    }
+
     [DbConfigurationType(typeof(SqlConfiguration))]
     public class SqlPartyDatabase : Database
     {
@@ -190,6 +228,53 @@ namespace Back.Tests.DataEntity
             db.SaveChanges();
             Assert.Equal("B3", db.ExecuteScalar("SELECT Name FROM Party WHERE Id = 2"));
             Assert.Null(set.Find(1));
+
+            // A batch that fails keeps its changes pending, and the next save sends them.
+            var c = NewParty("C");
+            set.Add(c);
+            db.ExecuteSqlCommand("ALTER TABLE Party RENAME TO PartyAway");
+            Assert.Throws<InvalidCommandException>(() => db.SaveChanges());
+            Assert.Equal(EntityState.Added, set.Entry(c).State);
+            db.ExecuteSqlCommand("ALTER TABLE PartyAway RENAME TO Party");
+            db.SaveChanges();
+            Assert.Equal("C", db.ExecuteScalar("SELECT Name FROM Party WHERE Id = " + c.Id));
+        }
+
+        [Fact]
+        public void Date_keys_find_rows_and_links()
+        {
+            using (var rates = new RateDatabase(folder.File("rates.db")))
+            {
+                foreach (var statement in rates.CreateDatabaseScript().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries))
+                    rates.ExecuteSqlCommand(statement);
+                rates.ExecuteSqlCommand("INSERT INTO DayRate VALUES('2024-04-01 00:00:00', 'April list')");
+                rates.ExecuteSqlCommand("INSERT INTO Bill(Day) VALUES('2024-04-01 00:00:00')");
+                var day = new DateTime(2024, 4, 1);
+                Assert.Equal("April list", rates.GetTable<DayRate>().Find(day).Name);
+                Assert.Equal("April list", rates.Set<DayRate>().Find(day).Name);
+                Assert.Equal("April list", rates.GetTable<Bill>().Find(1).Rate.Name);
+                // SQL Server holds a Guid key as text long enough for it.
+                var voucher = ((IObjectContextAdapter)rates).ObjectContext.GetTable<Voucher>().Configuration;
+                Assert.Contains("[Id] varchar(255) PRIMARY KEY", new SqlDatabaseScriptGenerator().Generate(voucher));
+            }
+        }
+
+        [Fact]
+        public void Bool_property_reads_an_integer_column()
+        {
+            db.ExecuteSqlCommand("DROP TABLE Party");
+            db.ExecuteSqlCommand("CREATE TABLE Party (Id integer PRIMARY KEY, Name varchar(50), Balance float, Since DateTime, Active integer, GroupId int)");
+            db.ExecuteSqlCommand("INSERT INTO Party(Name, Balance, Since, Active, GroupId) VALUES('Alpha', 1, '2024-04-01', 1, 1)");
+            Assert.True(db.Parties.Find(1).Active);
+        }
+
+        [Fact]
+        public void Database_disposed_unused_opens_nothing_and_a_wrapped_context_initializes()
+        {
+            var path = folder.File("unused.db");
+            new InitializedPartyDatabase(path).Dispose();
+            Assert.False(File.Exists(path));
+            new Database(((IObjectContextAdapter)db).ObjectContext).Initialize(true);
         }
 
         [Fact]
@@ -221,6 +306,13 @@ namespace Back.Tests.DataEntity
                 executer.AddCommand("INSERT INTO NoSuchTable VALUES(1)");
                 Assert.Throws<InvalidCommandException>(() => executer.ExecuteCommands(false));
             }
+            // A reader that fails to open leaves the executer's own connection closed.
+            var connection = new SQLiteConnection("Data Source=" + folder.File("party.db"));
+            using (var executer = Database.CreateQueryExecuter(connection, SQLiteFactory.Instance))
+            {
+                Assert.ThrowsAny<SQLiteException>(() => executer.ExecuteReader("SELECT * FROM NoSuchTable"));
+                Assert.Equal(ConnectionState.Closed, connection.State);
+            }
             Assert.Equal(new[] { "Retail", "Stockist", "Chemist", "Kept" }, db.SqlQuery<string>("SELECT Name FROM PartyGroup ORDER BY Id").ToArray());
         }
 
@@ -234,13 +326,13 @@ namespace Back.Tests.DataEntity
                 command.AddStringParameter("@name", "Gamma", 50);
                 command.AddDecimalParameter("@balance", 7.25m);
                 command.AddBooleanParameter("@active", false);
-                command.AddDateTimeParameter("@since", new DateTime(2025, 1, 2));
+                command.AddDateTimeParameter("@since", new DateTime(1960, 1, 2));
                 command.AddInt32Parameter("@id", (int?)1);
                 executer.AddCommand(command);
                 Assert.Equal(1, executer.ExecuteCommands(false));
             }
             var party = db.SqlQuery<Party>("SELECT * FROM Party").Single();
-            Assert.Equal(("Gamma", 7.25m, false, new DateTime(2025, 1, 2)), (party.Name, party.Balance, party.Active, party.Since));
+            Assert.Equal(("Gamma", 7.25m, false, new DateTime(1960, 1, 2)), (party.Name, party.Balance, party.Active, party.Since));
         }
 
         [Fact]
@@ -268,7 +360,7 @@ namespace Back.Tests.DataEntity
             var delete = provider.CreateDeleteCommand(new Party { Id = 3 });
             Assert.Contains("@Id", delete.CommandText);
             Assert.Equal(3, delete.Parameters["@Id"].Value);
-            Assert.Equal("SELECT MAX([Id]) FROM Party", provider.CreateMaxQuery("Id"));
+            Assert.Equal("SELECT MAX([Id]) FROM [Party]", provider.CreateMaxQuery("Id"));
         }
     }
 }

@@ -142,11 +142,11 @@ namespace Prompt.Data.Entity.Core
             {
                 OpenConnection();
                 command.ExecuteNonQuery();
-                // Close runs only on success; if execution throws, the connection is left open.
                 CloseConnection();
             }
             catch (Exception ex)
-            {                
+            {
+                CloseConnection();
                 throw ex;
             }
         }

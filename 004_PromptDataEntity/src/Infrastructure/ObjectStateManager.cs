@@ -25,14 +25,15 @@ namespace Prompt.Data.Entity.Infrastructure
         }
         
         /// <summary>
-        /// Adds a new entry every time, even if the entity is already tracked, so attaching twice
-        /// leaves two entries.
+        /// Adds a new entry unless the entity is already tracked, so attaching twice leaves one entry.
         /// </summary>
         public EntityEntry Attach(object entity)
         {
             if (entity == null) throw new ArgumentNullException("entity");
 
             var list = GetEntityCollection(entity.GetType());
+            var tracked = list.Find(entry2 => entry2.Entity == entity);
+            if (tracked != null) return tracked;
             var entry = new EntityEntry(entity, EntityState.Unchanged);
             list.Add(entry);
 
