@@ -195,11 +195,13 @@ namespace LorbeRo.Prompt
                         // nothing is confirmed, written or reported.
                         if (dt != null && dt.Rows.Count > 0)
                         {
-                            // The CSV is written only after the platform accepts the confirmation,
-                            // so an order that fails to confirm gets no file on this run.
-                            if (ConfirmDownload(pstatus, url, UserId))
+                            // The CSV is written before the platform is told the orders were taken,
+                            // and removed when it does not accept the confirmation, so an order
+                            // that fails to confirm gets no file on this run.
+                            CommonUtils.WriteCSV(dt, Orders);
+                            if (!ConfirmDownload(pstatus, url, UserId))
                             {
-                                CommonUtils.WriteCSV(dt, Orders);
+                                File.Delete(CommonUtils.RootFileNameAndEnsureTargetFolderExists(Orders));
                             }
                             try
                             {

@@ -1051,11 +1051,12 @@ namespace LorbeRo.Prompt
 
             var folder = Folder;
 
-            if (e.HttpResponse != null)
+            // No answer, or any answer but OK, is a failure.
+            if (e.HttpResponse?.StatusCode != System.Net.HttpStatusCode.OK)
             {
-                Utils.InserLogPharmarack(string.Format("Sync {0}: Async Exception: {1}", userStateString, e.HttpResponse.Content));
+                Utils.InserLogPharmarack(string.Format("Sync {0}: Async Exception: {1}", userStateString, e.HttpResponse?.Content));
                 // An improper-file reply moves the file to INVALID and archives that folder.
-                if (e.HttpResponse.Content.ToLower().Contains(improperFile))
+                if (Convert.ToString(e.HttpResponse?.Content).ToLower().Contains(improperFile))
                 {
                     CommonUtils.MoveFile(folder, "INVALID", file);
                     CommonUtils.Archive(folder + "\\INVALID");

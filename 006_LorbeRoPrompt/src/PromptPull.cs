@@ -83,15 +83,16 @@ namespace LorbeRo.Prompt
                         // logged below and nothing is written. A DBNull value turns into an empty
                         // string, so no confirmation is sent, but the file is still written.
                         string Batch = dtContent.Rows[0]["BatchId"] != null ? dtContent.Rows[0]["BatchId"].ToString() : "";
+                        CommonUtils.WriteCSV(dtContent, fileTimeStampExt);
                         if (!string.IsNullOrEmpty(Batch))
                         {
                             Utils.InserLog(string.Format("Prompt SalesOrders Batch {0}", Batch), "InfoSync");
-                            // Confirmation is sent before the CSV is written. An exception from
+                            // Confirmation is sent after the CSV is written, so a batch whose file
+                            // fails to write stays pending and comes again. An exception from
                             // either step ends this method in the catch below, and the archive
                             // step is then skipped too.
                             ConfirmDownload(url, VendorId, Batch);
                         }
-                        CommonUtils.WriteCSV(dtContent, fileTimeStampExt);
                         // Only the sales order pull shows a tray notice, and only when the batch
                         // has rows.
                         ShowBallonToolTip("Order Received", "Processing Order");
@@ -132,12 +133,12 @@ namespace LorbeRo.Prompt
                     {
                         Utils.InserLog(string.Format("Prompt Invoices dtContent rows count {0}", dtContent.Rows.Count), "InfoSync");
                         string Batch = dtContent.Rows[0]["BatchId"] != null ? dtContent.Rows[0]["BatchId"].ToString() : "";
+                        CommonUtils.WriteCSV(dtContent, fileTimeStampExt);
                         if (!string.IsNullOrEmpty(Batch))
                         {
                             Utils.InserLog(string.Format("Prompt Invoices Batch {0}", Batch), "InfoSync");
                             ConfirmDownload(url, VendorId, Batch);
                         }
-                        CommonUtils.WriteCSV(dtContent, fileTimeStampExt);
                     }
                     CommonUtils.Archive(Folder + "\\PROCESSD");
                 }
@@ -174,12 +175,12 @@ namespace LorbeRo.Prompt
                     {
                         Utils.InserLog(string.Format("Prompt DebitNotes dtContent rows count {0}", dtContent.Rows.Count), "InfoSync");
                         string Batch = dtContent.Rows[0]["BatchId"] != null ? dtContent.Rows[0]["BatchId"].ToString() : "";
+                        CommonUtils.WriteCSV(dtContent, fileTimeStampExt);
                         if (!string.IsNullOrEmpty(Batch))
                         {
                             Utils.InserLog(string.Format("Prompt DebitNotes Batch {0}", Batch), "InfoSync");
                             ConfirmDownload(url, VendorId, Batch);
                         }
-                        CommonUtils.WriteCSV(dtContent, fileTimeStampExt);
                     }
                     CommonUtils.Archive(Folder + "\\PROCESSD");
                 }
@@ -216,12 +217,12 @@ namespace LorbeRo.Prompt
                     {
                         Utils.InserLog(string.Format("Prompt Receipts dtContent rows count {0}", dtContent.Rows.Count), "InfoSync");
                         string Batch = dtContent.Rows[0]["BatchId"] != null ? dtContent.Rows[0]["BatchId"].ToString() : "";
+                        CommonUtils.WriteCSV(dtContent, fileTimeStampExt);
                         if (!string.IsNullOrEmpty(Batch))
                         {
                             Utils.InserLog(string.Format("Prompt Receipts Batch {0}", Batch), "InfoSync");
                             ConfirmDownload(url, VendorId, Batch);
                         }
-                        CommonUtils.WriteCSV(dtContent, fileTimeStampExt);
                     }
                     // Manual receipts are pulled only as part of the receipts pass, after the
                     // receipts file is written. They are skipped if anything above has already
@@ -271,14 +272,13 @@ namespace LorbeRo.Prompt
                     {
                         Utils.InserLog(string.Format("Prompt ManualReceipts dtContent rows count {0}", dtContent.Rows.Count), "InfoSync");
                         string Batch = dtContent.Rows[0]["BatchId"] != null ? dtContent.Rows[0]["BatchId"].ToString() : "";
+                        CommonUtils.WriteCSV(dtContent, fileTimeStampExt);
                         if (!string.IsNullOrEmpty(Batch))
                         {
                             Utils.InserLog(string.Format("Prompt ManualReceipts Batch {0}", Batch), "InfoSync");
-                            // The file is written whatever this returns, because failures are only
-                            // logged inside it.
+                            // The file is already written; failures here are only logged inside it.
                             ConfirmDownloadManualReceipt(url, Batch);
                         }
-                        CommonUtils.WriteCSV(dtContent, fileTimeStampExt);
                     }
                     CommonUtils.Archive(Folder + "\\PROCESSD");
                 }
@@ -366,12 +366,12 @@ namespace LorbeRo.Prompt
                     {
                         Utils.InserLog(string.Format("Prompt Payments dtContent rows count {0}", dtContent.Rows.Count), "InfoSync");
                         string Batch = dtContent.Rows[0]["BatchId"] != null ? dtContent.Rows[0]["BatchId"].ToString() : "";
+                        CommonUtils.WriteCSV(dtContent, fileTimeStampExt);
                         if (!string.IsNullOrEmpty(Batch))
                         {
                             Utils.InserLog(string.Format("Prompt Payments Batch {0}", Batch), "InfoSync");
                             ConfirmDownload(url, VendorId, Batch);
                         }
-                        CommonUtils.WriteCSV(dtContent, fileTimeStampExt);
                     }
                     CommonUtils.Archive(Folder + "\\PROCESSD");
                 }

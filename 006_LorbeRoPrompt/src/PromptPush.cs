@@ -994,8 +994,8 @@ namespace LorbeRo.Prompt
                     // payload is held in the row's Content.
                     if (Utils.ToString(processingQueue.Store).Equals("Filebase", StringComparison.InvariantCultureIgnoreCase) == false)
                     {
-                        // ASCII encoding turns every non-ASCII character in Content into '?'.
-                        inArray = Encoding.ASCII.GetBytes(processingQueue.Content);
+                        // UTF-8 keeps accented and non-Latin characters in Content.
+                        inArray = Encoding.UTF8.GetBytes(processingQueue.Content);
                     }
                     else
                     {

@@ -939,14 +939,16 @@ namespace LorbeRo.Prompt
                 // so runs in different seconds do not collide. Two runs in the same second with
                 // the same file would reuse the name.
                 string zFileName = String.Format("{0}_Json_{1}.zip", DateTime.Now.ToString("yyyyMMddHHmmss"), Path.GetFileNameWithoutExtension(filename));
-                DotNetZip.ZipFile zip = new DotNetZip.ZipFile(Path.Combine(path, zFileName));
-                var entry = zip[fi.Name];
-                if (entry != null)
-                    zip.RemoveEntry(entry);
-                // The entry is stored at the zip root, and the text file is deleted only after
-                // Save succeeds, so a failed save leaves the JSON on disk.
-                zip.AddFile(fi.FullName, "\\");
-                zip.Save();
+                using (DotNetZip.ZipFile zip = new DotNetZip.ZipFile(Path.Combine(path, zFileName)))
+                {
+                    var entry = zip[fi.Name];
+                    if (entry != null)
+                        zip.RemoveEntry(entry);
+                    // The entry is stored at the zip root, and the text file is deleted only after
+                    // Save succeeds, so a failed save leaves the JSON on disk.
+                    zip.AddFile(fi.FullName, "\\");
+                    zip.Save();
+                }
                 fi.Delete();
                 return zFileName;
             }

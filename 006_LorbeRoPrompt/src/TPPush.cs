@@ -66,10 +66,15 @@ namespace LorbeRo.Prompt
                             request.Content = new StringContent(jsonData, Encoding.UTF8, "application/json");
                             var postTask = await client.SendAsync(request);
                             Utils.InserLogTPModule(string.Format("TPPush Products Response {0}", postTask.Content.ReadAsStringAsync().Result));
+                            if (!postTask.IsSuccessStatusCode)
+                            {
+                                return false;
+                            }
                         }
                     }
                 }
-                // True is also returned when url is empty, where no work is done.
+                // True is also returned when url is empty, where no work is done; an answer other
+                // than a success status gives false.
                 return true;
             }
             catch (Exception e)
@@ -128,12 +133,13 @@ namespace LorbeRo.Prompt
             }
 
             string Folder = this.Folder;
-            if (e.HttpResponse != null)
+            // No answer, or any answer but OK, is a failure.
+            if (e.HttpResponse?.StatusCode != HttpStatusCode.OK)
             {
-                Utils.InserLogPharmarack(string.Format("Sync {0}: Async Exception: {1}", UserState, e.HttpResponse.Content));
+                Utils.InserLogPharmarack(string.Format("Sync {0}: Async Exception: {1}", UserState, e.HttpResponse?.Content));
                 // A response containing "improper file!" in any case moves the file to INVALID and
                 // archives that folder.
-                if (e.HttpResponse.Content.ToLower().Contains(improperFile))
+                if (Convert.ToString(e.HttpResponse?.Content).ToLower().Contains(improperFile))
                 {
                     CommonUtils.MoveFile(Folder, "INVALID", fileName);
                     CommonUtils.Archive(Folder + @"\INVALID");

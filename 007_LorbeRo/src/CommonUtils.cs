@@ -413,12 +413,14 @@ namespace LorbeRo
                     if (fileinfo.CreationTime.Date < DateTime.Now.Date)
                     {
                         String archiveZipName = string.Format("{0}.zip", fileinfo.CreationTime.Date.ToString("yyyyMMdd"));
-                        ZipFile zippedFile = new ZipFile(Path.Combine(path, archiveZipName));
-                        var removedEntry = zippedFile[fileinfo.Name];
-                        if (removedEntry != null)
-                            zippedFile.RemoveEntry(removedEntry);
-                        zippedFile.AddFile(fileinfo.FullName, "\\");
-                        zippedFile.Save();
+                        using (ZipFile zippedFile = new ZipFile(Path.Combine(path, archiveZipName)))
+                        {
+                            var removedEntry = zippedFile[fileinfo.Name];
+                            if (removedEntry != null)
+                                zippedFile.RemoveEntry(removedEntry);
+                            zippedFile.AddFile(fileinfo.FullName, "\\");
+                            zippedFile.Save();
+                        }
                         fileinfo.Delete();
                     }
                 }

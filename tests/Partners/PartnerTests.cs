@@ -121,10 +121,16 @@ namespace Back.Tests.Partners
             }.ToString());
             Stub.Forget("api/v2/app/OrderHistory");
             var stamp = DateTime.Now.ToString("yyMMddHH");
+            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pharmarack", "Import", "Orders", user + "_" + stamp + ".000");
+            // Orders whose file can't be written are not marked taken.
+            Directory.CreateDirectory(file);
+            Assert.ThrowsAny<Exception>(() => new PharmarackPull().SalesOrders(Url, "Pharmarack", user, "pw"));
+            Assert.Single(Directory.GetFiles(Stub.Server.OrdersFolder(user)));
+            Directory.Delete(file);
 
             new PharmarackPull().SalesOrders(Url, "Pharmarack", user, "pw");
 
-            var lines = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pharmarack", "Import", "Orders", user + "_" + stamp + ".000"));
+            var lines = File.ReadAllLines(file);
             Assert.StartsWith("BatchId|BuyerId|SellerId|OrderNumber|OrderDate", lines[0]);
             Assert.StartsWith("|L_1007|" + user + "|O1|04/04/2024 10:30:00||", lines[1]);
             Assert.Empty(Directory.GetFiles(Stub.Server.OrdersFolder(user)));
@@ -193,7 +199,7 @@ namespace Back.Tests.Partners
         }
 
         [Fact]
-        public async Task An_improper_file_answer_moves_the_file_to_INVALID()
+        public async Task An_upload_answer_files_the_upload_in_PROCESSD_or_INVALID()
         {
             Directory.CreateDirectory(Path.Combine(Export, "INVALID"));
             var file = Path.Combine(Export, user + "_1.led");
@@ -201,6 +207,12 @@ namespace Back.Tests.Partners
             var push = new PharmarackPush { UserState = "Ledger|" + file };
             await push.Ledger(Url, "Pharmarack", user, "pw", new byte[0]);
             Assert.True(File.Exists(Path.Combine(Export, "INVALID", user + "_1.led")));
+            Assert.False(File.Exists(file));
+
+            Directory.CreateDirectory(Path.Combine(Export, "PROCESSD"));
+            File.WriteAllText(file, "");
+            await new PharmarackPush { UserState = "Ledger|" + file }.Ledger(Url, "Pharmarack", user, "pw", System.Text.Encoding.UTF8.GetBytes("C1|100"));
+            Assert.True(File.Exists(Path.Combine(Export, "PROCESSD", user + "_1.led")));
             Assert.False(File.Exists(file));
         }
     }

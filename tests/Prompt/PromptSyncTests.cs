@@ -92,12 +92,17 @@ namespace Back.Tests.PromptSync
         public void SalesOrders_batches_become_numbered_files_and_are_confirmed()
         {
             var stamp = DateTime.Now.ToString("yyMMddHH");
+            var orders = Path.Combine(Import, "Orders");
+            // A batch whose file can't be written stays pending and comes again.
+            var blocked = Directory.CreateDirectory(Path.Combine(orders, user + "_" + stamp + ".000"));
             Stub.Pending("SalesOrders", user + "A.txt", "BatchId|Item\r\n" + user + "A|Paracetamol");
+            new PromptPull().SalesOrders(Url, "Prompt", user, "pw");
+            Assert.Single(Directory.GetFiles(Stub.Server.PendingFolder("SalesOrders"), user + "*"));
+            blocked.Delete();
             new PromptPull().SalesOrders(Url, "Prompt", user, "pw");
             Stub.Pending("SalesOrders", user + "B.txt", "BatchId|Item\r\n" + user + "B|Crocin");
             new PromptPull().SalesOrders(Url, "Prompt", user, "pw");
 
-            var orders = Path.Combine(Import, "Orders");
             Assert.Equal(new[] { "BatchId|Item", user + "A|Paracetamol" }, File.ReadAllLines(Path.Combine(orders, user + "_" + stamp + ".000")));
             Assert.Equal(new[] { "BatchId|Item", user + "B|Crocin" }, File.ReadAllLines(Path.Combine(orders, user + "_" + stamp + ".001")));
             Assert.Empty(Directory.GetFiles(Stub.Server.PendingFolder("SalesOrders"), user + "*"));
