@@ -98,7 +98,9 @@ namespace LorbeRo
                 if (((!isQuotedString && position == currentLineLength) ||
                   (!isQuotedString && currentLine.Substring(position, 1) == fieldSeprator.ToString()))
                   || (isQuotedString && position == currentLineLength - 1 && currentLine.EndsWith("\""))
-                  || (isQuotedString && currentLine.Substring(position, 2) == ("\"" + fieldSeprator.ToString())))
+                  // A quote closes the field only when an odd number of quotes follow the opening
+                  // one up to it; an escaped "" before the separator is part of the value.
+                  || (isQuotedString && currentLine.Substring(position, 2) == ("\"" + fieldSeprator.ToString()) && currentLine.Substring(1, position).Split('"').Length % 2 == 0))
                 {
                     found = true;
                 }
@@ -182,7 +184,7 @@ namespace LorbeRo
             List<string> columns = new List<string>();
 
             //Read columns
-            if (headerRow)
+            if (headerRow && rows.Count > 0)
             {
                 foreach (object headerCell in rows[0])
                 {

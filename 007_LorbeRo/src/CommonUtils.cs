@@ -294,6 +294,8 @@ namespace LorbeRo
         {
             if (string.IsNullOrEmpty(delimiter)) delimiter = "|";
 
+            // The shift is made on a copy, so the caller's table keeps its values.
+            dt = dt.Copy();
             AdjustDSTimeZone(dt);
 
             List<string> rows = new List<string>();

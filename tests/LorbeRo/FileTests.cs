@@ -27,15 +27,24 @@ namespace Back.Tests.LorbeRo
             var file = Path.Combine(folder, "out", "orders.000");
             Assert.Equal("BatchId|Item\r\nB1|Para\r\nB1|Crocin", CommonUtils.WriteCSV(table, file));
             Assert.Equal(new[] { "BatchId|Item", "B1|Para", "B1|Crocin" }, File.ReadAllLines(file));
+
+            // Dates are shifted in what is written, never in the caller's table.
+            var dated = new DataTable();
+            dated.Columns.Add("Day", typeof(DateTime));
+            dated.Rows.Add(new DateTime(2024, 4, 1, 12, 0, 0));
+            var written = CommonUtils.WriteCSV(dated, null, "|");
+            Assert.Equal(written, CommonUtils.WriteCSV(dated, null, "|"));
+            Assert.Equal(new DateTime(2024, 4, 1, 12, 0, 0), dated.Rows[0]["Day"]);
         }
 
         [Fact]
         public void CSV_files_are_read_with_quotes_and_separators()
         {
             var file = Path.Combine(folder, "in.csv");
-            File.WriteAllText(file, "Code,Name,Qty\n1,\"Sharma, Medicals\",5\n2,Gupta,7\n");
+            File.WriteAllText(file, "Code,Name,Qty\n1,\"Sharma, Medicals\",5\n2,Gupta,7\n3,\"12\"\", Tube\",9\n");
             var table = CommonUtils.CSVtoDataTable(file);
             Assert.Equal("Sharma, Medicals", table.Rows[0]["Name"]);
+            Assert.Equal(("12\", Tube", "9"), (table.Rows[2]["Name"], table.Rows[2]["Qty"]));
             Assert.Equal("7", table.Rows[1]["Qty"]);
             using (var reader = new CSVReader("A;B\n1;2\n", ';'))
                 Assert.Equal("2", reader.CreateDataTable(true).Rows[0]["B"]);
