@@ -45,7 +45,7 @@ namespace PromptERP32
                 // A CompanyId of 0 means no usable company argument was given.
                 if (App.CompanyId != 0)
                 {
-                    CompanyDatabase compdb = new CompanyDatabase();
+                    using CompanyDatabase compdb = new CompanyDatabase();
                     CompanyData company = compdb.Companies.Find(App.CompanyId);
 
                     // Assigned even when Find returns null.
@@ -56,7 +56,8 @@ namespace PromptERP32
                         // Each company's year database sits under its own folder. The last
                         // MasterData row is taken as the current year, and the YearId argument is
                         // not used for this lookup.
-                        YearDatabase yearDb = new YearDatabase($@"Data Source=|DataDirectory|\{Global.CurrentCompany.Folder}\Prompt.db");
+                        // Disposed at the end of this block, so the file is free for the migration.
+                        using YearDatabase yearDb = new YearDatabase($@"Data Source=|DataDirectory|\{Global.CurrentCompany.Folder}\Prompt.db");
                         MasterData yearData = yearDb.MasterData.LastOrDefault();
                         Global.CurrentYear = yearData;
 
@@ -102,6 +103,7 @@ namespace PromptERP32
             catch (Exception ex)
             {
                 log.Error(ex);
+                Application.Current.Shutdown();
             }
         }
 
