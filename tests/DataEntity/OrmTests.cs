@@ -252,6 +252,7 @@ namespace Back.Tests.DataEntity
                 var day = new DateTime(2024, 4, 1);
                 Assert.Equal("April list", rates.GetTable<DayRate>().Find(day).Name);
                 Assert.Equal("April list", rates.Set<DayRate>().Find(day).Name);
+                Assert.Equal("April list", rates.GetTable<DayRate>().LastOrDefault().Name);
                 Assert.Equal("April list", rates.GetTable<Bill>().Find(1).Rate.Name);
                 // SQL Server holds a Guid key as text long enough for it.
                 var voucher = ((IObjectContextAdapter)rates).ObjectContext.GetTable<Voucher>().Configuration;
