@@ -19,9 +19,9 @@ namespace Prompt.Data.Entity
             var primaryConfiguration = entityConfiguration.PrimaryConfiguration;
             var primaryConfigurationTypeCode = Type.GetTypeCode(primaryConfiguration.PropertyInfo.PropertyType);
             var primaryConfigurationType = GetDatabaseColumnType(primaryConfigurationTypeCode);
-            // Without identity insert the key is left out of inserts, so the server numbers it.
             // A text key needs a length: plain varchar holds one character.
             primaryConfigurationType = primaryConfigurationType == "varchar" ? "varchar(255)" : primaryConfigurationType;
+            // Without identity insert the key is left out of inserts, so the server numbers it.
             var identity = !entityConfiguration.EnableIdentityInsert && (primaryConfigurationType == "integer" || primaryConfigurationType == "bigint") ? " IDENTITY(1,1)" : "";
             sqlBuilder.AppendFormat("[{0}] {1}{2} PRIMARY KEY, ", primaryConfiguration.Name, primaryConfigurationType, identity);
 

@@ -75,7 +75,7 @@ namespace Prompt.Data.Entity
         /// Create Select object.
         /// </summary>
         /// <param name="primaryKey">The primary key.</param>
-        /// <returns>The IQueryable object.</returns>
+        /// <returns>The select command, with the key as its parameter.</returns>
         DbCommand IQueryProvider.CreatePrimaryKeySelectQuery(object primaryKey)
         {
             var command = factory.CreateCommand();
@@ -138,7 +138,7 @@ namespace Prompt.Data.Entity
         /// </summary>
         /// <param name="columnName">The column name.</param>
         /// <param name="value">The value.</param>
-        /// <returns>The query string.</returns>
+        /// <returns>The select command, with the value as its parameter.</returns>
         DbCommand IQueryProvider.CreateSelectQuery(string columnName, object value)
         {
             var command = factory.CreateCommand();
