@@ -31,13 +31,13 @@ namespace PromptERP32
 
             try
             {
-                string f32Config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PromptERP.exe.config");
-                string p32Config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PromptERP32.exe.config");
+                string erpConfig = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PromptERP.exe.config");
+                string ownConfig = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PromptERP32.exe.config");
 
                 // Overwrites this program's configuration file with the main program's, so
                 // sections such as BusinessConfig match. It runs in the constructor, before any
                 // section is read.
-                System.IO.File.Copy(f32Config, p32Config, true);
+                System.IO.File.Copy(erpConfig, ownConfig, true);
             }
             catch
             {
