@@ -47,11 +47,7 @@ namespace Prompt.Data.Entity
                 }
             }
 
-            var txt = builder.ToString();
-            txt = txt.Trim().TrimEnd(',');
-            txt = txt + ")";
-
-            return txt;
+            return builder.ToString().Trim().TrimEnd(',') + ")";
         }
 
         static string GetDatabaseColumnType(TypeCode code)

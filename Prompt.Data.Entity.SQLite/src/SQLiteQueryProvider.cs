@@ -30,7 +30,7 @@ namespace Prompt.Data.Entity
             var joinedParameters = string.Join(", ", insertConfigurations.Select(x => string.Format("@{0}", x.Name)));
             joinedParameters = joinedParameters.Trim().TrimEnd(',');
 
-            insertParameterizedFormat = "INSERT INTO " + tableName + "(" + string.Join(", ", columnNames) + ") VALUES(" + joinedParameters + ")";
+            insertParameterizedFormat = "INSERT INTO " + tableName + "(" + joinedColumnNames + ") VALUES(" + joinedParameters + ")";
 
             var realColumnNames = entityConfiguration.Configurations.Select(x => string.Format("[{0}]", x.Name)).ToArray();
             var realParameters = string.Join(", ", entityConfiguration.Configurations.Select(x => string.Format("@{0}", x.Name)));
@@ -46,7 +46,7 @@ namespace Prompt.Data.Entity
                 columnList.Add(string.Format("[{0}]", configuration.Name));
             }
 
-            var fields = System.String.Join(", ", columnList.ToArray());
+            var fields = string.Join(", ", columnList.ToArray());
             this.selectFields = fields;
 
             select = "SELECT " + fields + " FROM " + tableName;

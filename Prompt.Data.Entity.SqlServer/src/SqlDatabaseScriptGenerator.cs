@@ -47,8 +47,7 @@ namespace Prompt.Data.Entity
                 }
             }
 
-            var sql = sqlBuilder.ToString().Trim().TrimEnd(',') + ")";
-            return sql;
+            return sqlBuilder.ToString().Trim().TrimEnd(',') + ")";
         }
 
         private static string GetDatabaseColumnType(TypeCode code)

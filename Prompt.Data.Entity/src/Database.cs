@@ -59,11 +59,11 @@ namespace Prompt.Data.Entity
             {
                 throw new InvalidOperationException("No configuration type specified.");
             }
-            var attributes = (DbConfigurationTypeAttribute)values[0];
+            var attribute = (DbConfigurationTypeAttribute)values[0];
 
             // The configuration type must be creatable by Activator with no arguments, or
             // construction fails here.
-            configuration = (DbConfiguration)Activator.CreateInstance(attributes.ConfigurationType);
+            configuration = (DbConfiguration)Activator.CreateInstance(attribute.ConfigurationType);
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ namespace Prompt.Data.Entity {
 	/// setters are called.
 	/// </summary>
 	public abstract class DbConfiguration {
-		private IDbProviderServices DbProviderServices;
+		private IDbProviderServices dbProviderServices;
 		private IDatabaseInitializer databaseInitializer;
 
 		protected DbConfiguration() { }
@@ -21,7 +21,7 @@ namespace Prompt.Data.Entity {
 				throw new ArgumentNullException("services");
 			}
 
-			DbProviderServices = services;
+			dbProviderServices = services;
 		}
 
 		
@@ -40,7 +40,7 @@ namespace Prompt.Data.Entity {
 
 		internal IDbProviderServices ProviderServices
 		{
-			get { return DbProviderServices; }
+			get { return dbProviderServices; }
 		}
 	}
 }

@@ -648,7 +648,7 @@ namespace Prompt.Data.Entity
             var resultType = typeof(List<>).MakeGenericType(elementType);
             var parameterReader = Expression.Parameter(typeof(DbDataReader), "dataReader");
             var blockReturnLabel = Expression.Label(resultType, "breakLoop");
-            ConditionalExpression callAddAndBreakExperession = null;
+            ConditionalExpression callAddAndBreakExpression = null;
             var resultExpr = Expression.Constant(Activator.CreateInstance(resultType));
             var getValueExpr = typeof(DbDataReader).GetMethod("GetValue");
             var isDbNullExpr = typeof(DbDataReader).GetMethod("IsDBNull");
@@ -656,7 +656,7 @@ namespace Prompt.Data.Entity
             var listAddExpr = resultType.GetMethod("Add");
             var disposeExpr = typeof(DbDataReader).GetMethod("Dispose");
             var disposeBlock = Expression.Call(parameterReader, disposeExpr);
-            var checkmoreRead = Expression.Call(parameterReader, readExpr);
+            var checkMoreRead = Expression.Call(parameterReader, readExpr);
 
             // A type whose full name starts with "System" is treated as a scalar and read from
             // column 0. Any other type is built as an object from matching columns.
@@ -723,7 +723,7 @@ namespace Prompt.Data.Entity
 
                 // The loop reads until Read returns false and then breaks out with the list. The
                 // list is a constant captured by the compiled delegate.
-                callAddAndBreakExperession = Expression.IfThenElse(checkmoreRead,
+                callAddAndBreakExpression = Expression.IfThenElse(checkMoreRead,
                       Expression.Call(resultExpr, listAddExpr, Expression.Convert(Expression.Invoke(lambda, parameterReader), elementType)),
                       Expression.Break(blockReturnLabel, resultExpr));
             }
@@ -734,10 +734,10 @@ namespace Prompt.Data.Entity
                 var valueExpr = Expression.Call(parameterReader, isDbNullExpr, Expression.Constant(0));
                 var readValueExpr = Expression.Call(parameterReader, getValueExpr, Expression.Constant(0));
                 var callAdd = Expression.IfThenElse(valueExpr, Expression.Call(resultExpr, listAddExpr, Expression.Default(elementType)), Expression.Call(resultExpr, listAddExpr, ConvertValue(readValueExpr, elementType)));
-                callAddAndBreakExperession = Expression.IfThenElse(checkmoreRead, callAdd, Expression.Break(blockReturnLabel, resultExpr));
+                callAddAndBreakExpression = Expression.IfThenElse(checkMoreRead, callAdd, Expression.Break(blockReturnLabel, resultExpr));
             }
 
-            var loopExpr = Expression.Loop(callAddAndBreakExperession, blockReturnLabel);
+            var loopExpr = Expression.Loop(callAddAndBreakExpression, blockReturnLabel);
             // The reader is disposed even when a conversion throws.
             var blockExpression = Expression.TryFinally(Expression.Block(loopExpr, resultExpr), disposeBlock);
 
@@ -828,7 +828,7 @@ namespace Prompt.Data.Entity
 
             var parameterReader = Expression.Parameter(typeof(DbDataReader), "dataReader");
             var blockReturnLabel = Expression.Label(typeof(List<TElement>), "breakLoop");
-            ConditionalExpression callAddAndBreakExperession = null;
+            ConditionalExpression callAddAndBreakExpression = null;
             var resultExpr = Expression.Constant(new List<TElement>());
             var getValueExpr = typeof(DbDataReader).GetMethod("GetValue");
             var isDbNullExpr = typeof(DbDataReader).GetMethod("IsDBNull");
@@ -836,7 +836,7 @@ namespace Prompt.Data.Entity
             var listAddExpr = typeof(List<TElement>).GetMethod("Add");
             var disposeExpr = typeof(DbDataReader).GetMethod("Dispose");
             var disposeBlock = Expression.Call(parameterReader, disposeExpr);
-            var checkmoreRead = Expression.Call(parameterReader, readExpr);
+            var checkMoreRead = Expression.Call(parameterReader, readExpr);
 
             if (!typeof(TElement).FullName.StartsWith("System"))
             {
@@ -886,7 +886,7 @@ namespace Prompt.Data.Entity
                 var initExpression = Expression.MemberInit(newExpression, memberBindings);
                 var lambda = Expression.Lambda<Func<DbDataReader, TElement>>(initExpression, parameterReader);
 
-                callAddAndBreakExperession = Expression.IfThenElse(checkmoreRead,
+                callAddAndBreakExpression = Expression.IfThenElse(checkMoreRead,
                       Expression.Call(resultExpr, listAddExpr, Expression.Invoke(lambda, parameterReader)),
                       Expression.Break(blockReturnLabel, resultExpr));
             }
@@ -895,10 +895,10 @@ namespace Prompt.Data.Entity
                 var valueExpr = Expression.Call(parameterReader, isDbNullExpr, Expression.Constant(0));
                 var readValueExpr = Expression.Call(parameterReader, getValueExpr, Expression.Constant(0));
                 var callAdd = Expression.IfThenElse(valueExpr, Expression.Call(resultExpr, listAddExpr, Expression.Default(typeof(TElement))), Expression.Call(resultExpr, listAddExpr, ConvertValue(readValueExpr, typeof(TElement))));
-                callAddAndBreakExperession = Expression.IfThenElse(checkmoreRead, callAdd, Expression.Break(blockReturnLabel, resultExpr));
+                callAddAndBreakExpression = Expression.IfThenElse(checkMoreRead, callAdd, Expression.Break(blockReturnLabel, resultExpr));
             }
 
-            var loopExpr = Expression.Loop(callAddAndBreakExperession, blockReturnLabel);
+            var loopExpr = Expression.Loop(callAddAndBreakExpression, blockReturnLabel);
             var blockExpression = Expression.TryFinally(Expression.Block(loopExpr, resultExpr), disposeBlock);
 
             var queryable = Expression.Lambda<Func<DbDataReader, List<TElement>>>(blockExpression, parameterReader);

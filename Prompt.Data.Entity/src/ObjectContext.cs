@@ -27,7 +27,7 @@ namespace Prompt.Data.Entity
         [ComVisible(false)]
         private DatabaseModel model;
         [ComVisible(false)]
-        private IDbProviderServices ProviderServices;
+        private IDbProviderServices providerServices;
         private bool isDisposed;
 
         [ComVisible(false)]
@@ -35,7 +35,7 @@ namespace Prompt.Data.Entity
         [ComVisible(false)]
         private IDictionary<Type, object> _nonGenericTables = new Dictionary<Type, object>();
         [ComVisible(false)]
-        private IDictionary<Type, ObjectSet> ObjectSets = new Dictionary<Type, ObjectSet>();
+        private IDictionary<Type, ObjectSet> objectSets = new Dictionary<Type, ObjectSet>();
 
 
         public ObjectContext(DbConnection connection, DbConfiguration configuration, DatabaseModel model)
@@ -55,12 +55,12 @@ namespace Prompt.Data.Entity
             this.connection = connection;
             this.model = model;
             this.databaseInitializer = configuration.DatabaseInitializer;
-            this.ProviderServices = configuration.ProviderServices;
-            this.executer = new InternalQueryExecuter(connection, ProviderServices.GetDbProviderFactory());
+            this.providerServices = configuration.ProviderServices;
+            this.executer = new InternalQueryExecuter(connection, providerServices.GetDbProviderFactory());
 
             model.Configure(this);
 
-            this.ObjectStateManager = (new ObjectStateManager(model));
+            this.ObjectStateManager = new ObjectStateManager(model);
 
         }
 
@@ -76,7 +76,7 @@ namespace Prompt.Data.Entity
         /// <returns></returns>
         public IQueryExecuter BeingQueryExecuter()
         {
-            return new InternalQueryExecuter(connection, ProviderServices.GetDbProviderFactory());
+            return new InternalQueryExecuter(connection, providerServices.GetDbProviderFactory());
         }
 
         internal IQueryExecuter QueryExecuter { get { return this.executer; } }
@@ -85,7 +85,7 @@ namespace Prompt.Data.Entity
         {
             get
             {
-                return this.ProviderServices.GetQueryProviderFactory();
+                return this.providerServices.GetQueryProviderFactory();
             }
         }
 
@@ -144,7 +144,7 @@ namespace Prompt.Data.Entity
         {
 
             CheckNotDispose();
-            IDatabaseScriptGenerator scriptGenerator = this.ProviderServices.GetDatabaseScriptGenerator();
+            IDatabaseScriptGenerator scriptGenerator = this.providerServices.GetDatabaseScriptGenerator();
             if (scriptGenerator == null)
             {
                 throw new InvalidOperationException("Operation not supported by the provider");
@@ -169,7 +169,7 @@ namespace Prompt.Data.Entity
             {
                 throw new InvalidOperationException(typeof(TEntity).FullName + " is not registered in the model.");
             }
-            Table<TEntity> set = new Table<TEntity>(entityConfiguration, ProviderServices.GetQueryProviderFactory()(entityConfiguration), this, new EntityCollection<TEntity>());
+            Table<TEntity> set = new Table<TEntity>(entityConfiguration, providerServices.GetQueryProviderFactory()(entityConfiguration), this, new EntityCollection<TEntity>());
             _tables.Add(typeof(TEntity), set);
             return set;
         }
@@ -177,7 +177,7 @@ namespace Prompt.Data.Entity
         public ObjectSet<TEntity> Set<TEntity>() where TEntity : class
         {
             CheckNotDispose();
-            if (ObjectSets.TryGetValue(typeof(TEntity), out ObjectSet entitySet))
+            if (objectSets.TryGetValue(typeof(TEntity), out ObjectSet entitySet))
             {
                 return (ObjectSet<TEntity>)entitySet;
             }
@@ -185,14 +185,14 @@ namespace Prompt.Data.Entity
             {
                 throw new InvalidOperationException(typeof(TEntity).FullName + " is not registered in the model.");
             }
-            ObjectSet<TEntity> set = new ObjectSet<TEntity>(this, entityConfiguration, this.ProviderServices.GetQueryProviderFactory()(entityConfiguration));
-            this.ObjectSets.Add(typeof(TEntity), set);
+            ObjectSet<TEntity> set = new ObjectSet<TEntity>(this, entityConfiguration, this.providerServices.GetQueryProviderFactory()(entityConfiguration));
+            this.objectSets.Add(typeof(TEntity), set);
             return set;
         }
 
         public void SaveChanges()
         {
-            foreach (KeyValuePair<Type, ObjectSet> valuePair in this.ObjectSets)
+            foreach (KeyValuePair<Type, ObjectSet> valuePair in this.objectSets)
             {
                 valuePair.Value.SaveChanges();
             }
@@ -218,7 +218,7 @@ namespace Prompt.Data.Entity
             {
                 throw new InvalidOperationException(type.FullName + " is not registered in the model.");
             }
-            Table set = new Table(entityConfiguration, this.ProviderServices.GetQueryProviderFactory().Invoke(entityConfiguration), this);
+            Table set = new Table(entityConfiguration, this.providerServices.GetQueryProviderFactory().Invoke(entityConfiguration), this);
             this._nonGenericTables.Add(type, set);
             return set;
         }
@@ -269,7 +269,7 @@ namespace Prompt.Data.Entity
                 this.connection = null;
                 this.executer = null;
                 this.model = null;
-                this.ProviderServices = null;
+                this.providerServices = null;
                 this._tables = null;
                 this.isDisposed = true;
             }

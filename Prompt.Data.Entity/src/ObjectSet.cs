@@ -89,10 +89,10 @@ namespace Prompt.Data.Entity
             EntityEntry entityEntry = this.Context.ObjectStateManager.FindEntityEntry(this.EntityConfiguration, primaryKey);
             if (entityEntry != null)
             {
-                return (TEntity)((object)entityEntry.Entity);
+                return (TEntity)entityEntry.Entity;
             }
 
-            TEntity entity = this.Context.QueryExecuter.SqlQuery<TEntity>(this.Context.QueryExecuter.ExecuteReader(this.QueryProvider.CreatePrimaryKeySelectQuery(primaryKey))).FirstOrDefault<TEntity>();
+            TEntity entity = this.Context.QueryExecuter.SqlQuery<TEntity>(this.Context.QueryExecuter.ExecuteReader(this.QueryProvider.CreatePrimaryKeySelectQuery(primaryKey))).FirstOrDefault();
             if (entity != null)
             {
                 this.Context.ObjectStateManager.Attach(entity);
@@ -158,19 +158,16 @@ namespace Prompt.Data.Entity
                     switch (entityEntry.State)
                     {
                         case EntityState.Added:
-                            DbCommand dbCommand = this.QueryProvider.CreateInsertCommand(entityEntry.Entity);
-                            queryExecuter.AddCommand(dbCommand);
+                            queryExecuter.AddCommand(this.QueryProvider.CreateInsertCommand(entityEntry.Entity));
                             added.Add(entityEntry.Entity);
                             settled.Add(entityEntry);
                             break;
                         case EntityState.Modified:
-                            DbCommand dbCommand3 = this.QueryProvider.CreateUpdateCommand(entityEntry.Entity);
-                            queryExecuter.AddCommand(dbCommand3);
+                            queryExecuter.AddCommand(this.QueryProvider.CreateUpdateCommand(entityEntry.Entity));
                             settled.Add(entityEntry);
                             break;
                         case EntityState.Deleted:
-                            DbCommand dbCommand2 = this.QueryProvider.CreateDeleteCommand(entityEntry.Entity);
-                            queryExecuter.AddCommand(dbCommand2);
+                            queryExecuter.AddCommand(this.QueryProvider.CreateDeleteCommand(entityEntry.Entity));
                             settled.Add(entityEntry);
                             break;
                         case EntityState.Detached:

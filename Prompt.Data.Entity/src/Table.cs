@@ -35,9 +35,7 @@ namespace Prompt.Data.Entity
         {
             if (row == null) { throw new ArgumentNullException("row"); }
 
-            var o = this.entityConfiguration.Translate(row, this.context);
-            var entity = (TEntity)o;
-            return entity;
+            return (TEntity)this.entityConfiguration.Translate(row, this.context);
         }
 
 
@@ -80,8 +78,7 @@ namespace Prompt.Data.Entity
         {
             if (row == null) { throw new ArgumentNullException("row"); }
 
-            var o = this.entityConfiguration.Translate(row, this.context);
-            return o;
+            return this.entityConfiguration.Translate(row, this.context);
         }
 
 

@@ -62,7 +62,7 @@ namespace Prompt.Data.Entity
             if (propertyExpression == null) throw new ArgumentNullException("propertyExpression");
             PropertyInfo property = (propertyExpression.Body as MemberExpression).Member as PropertyInfo;
 
-            var getterGetter = ExpressionFactory.CreatePropertyGetter(property);
+            var getter = ExpressionFactory.CreatePropertyGetter(property);
             var setter = ExpressionFactory.CreatePropertySetter(property);
             // Null or DBNull leaves the key untouched; any other value is converted to T first, so
             // a provider that returns a long for an int key still fits.
@@ -71,7 +71,7 @@ namespace Prompt.Data.Entity
                 if (v != null && v != DBNull.Value) setter(s, v.ConvertTo<T>());
             });
 
-            var memberConfiguration = new MemberConfiguration(getterGetter, customSetter, property, isPrimaryKey: true);
+            var memberConfiguration = new MemberConfiguration(getter, customSetter, property, isPrimaryKey: true);
 
             configurations.Add(memberConfiguration);
             return this;
@@ -136,8 +136,7 @@ namespace Prompt.Data.Entity
             {
                 if (v != null && v != DBNull.Value)
                 {
-                    DateTime time = Convert.ToDateTime(v);
-                    setter(s, time);
+                    setter(s, Convert.ToDateTime(v));
                 }
             });
 
@@ -160,8 +159,7 @@ namespace Prompt.Data.Entity
             {
                 if (v != null && v != DBNull.Value)
                 {
-                    DateTime? time = Convert.ToDateTime(v);
-                    setter(s, time);
+                    setter(s, Convert.ToDateTime(v));
                 }
                 else setter(s, null);
             });
@@ -187,9 +185,7 @@ namespace Prompt.Data.Entity
             {
                 if (v is int || v is long || v is short)
                 {
-                    var qty = Convert.ToInt64(v);
-                    var bol = qty == 1;
-                    setter(s, bol);
+                    setter(s, Convert.ToInt64(v) == 1);
                 }
                 else if (v != DBNull.Value) 
                 {
@@ -218,20 +214,15 @@ namespace Prompt.Data.Entity
             {
                 if (v is bool)
                 {
-                    bool? bol = (bool)v;
-                    setter(s, bol);
+                    setter(s, v);
                 }
                 else if (v != null && v is int)
                 {
-                    int qty = (int)v;
-                    bool? bol = qty == 1;
-                    setter(s, bol);
+                    setter(s, (int)v == 1);
                 }
                 else if (v is long || v is short)
                 {
-                    long qty = Convert.ToInt64(v);
-                    bool? bol = qty == 1;
-                    setter(s, bol);
+                    setter(s, Convert.ToInt64(v) == 1);
                 }
                 else if (v != DBNull.Value)
                 {

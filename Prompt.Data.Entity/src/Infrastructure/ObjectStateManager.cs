@@ -10,7 +10,7 @@ namespace Prompt.Data.Entity.Infrastructure
     public sealed class ObjectStateManager
     {
         private readonly DatabaseModel model;
-        private readonly Dictionary<Type, List<EntityEntry>> EntityEntries = new Dictionary<Type, List<EntityEntry>>();
+        private readonly Dictionary<Type, List<EntityEntry>> entityEntries = new Dictionary<Type, List<EntityEntry>>();
 
         internal ObjectStateManager(DatabaseModel model)
         {
@@ -20,7 +20,7 @@ namespace Prompt.Data.Entity.Infrastructure
             // Dictionary.Add throw.
             foreach (var config in model.Configurations)
             {
-                EntityEntries.Add(config.Type, new List<EntityEntry>());
+                entityEntries.Add(config.Type, new List<EntityEntry>());
             }
         }
         
@@ -32,7 +32,7 @@ namespace Prompt.Data.Entity.Infrastructure
             if (entity == null) throw new ArgumentNullException("entity");
 
             var list = GetEntityCollection(entity.GetType());
-            var tracked = list.Find(entry2 => entry2.Entity == entity);
+            var tracked = list.Find(x => x.Entity == entity);
             if (tracked != null) return tracked;
             var entry = new EntityEntry(entity, EntityState.Unchanged);
             list.Add(entry);
@@ -46,7 +46,7 @@ namespace Prompt.Data.Entity.Infrastructure
 
             var list = GetEntityCollection(entity.GetType());
             // Matching uses reference equality, so an equal but separate copy is not found.
-            var entry = list.Find(entry2 => entry2.Entity == entity);
+            var entry = list.Find(x => x.Entity == entity);
             if (entry != null) list.Remove(entry);
         }
 
@@ -58,7 +58,7 @@ namespace Prompt.Data.Entity.Infrastructure
             if (entity == null) throw new ArgumentNullException("entity");
 
             var list = GetEntityCollection(entity.GetType());
-            var entry = list.Find(entry2 => entry2.Entity == entity);
+            var entry = list.Find(x => x.Entity == entity);
             if (entry == null)
             {                
                 entry = new EntityEntry(entity, EntityState.Unchanged);
@@ -96,7 +96,7 @@ namespace Prompt.Data.Entity.Infrastructure
         private List<EntityEntry> GetEntityCollection(Type type)
         {
             List<EntityEntry> list;
-            if (!EntityEntries.TryGetValue(type, out list))
+            if (!entityEntries.TryGetValue(type, out list))
             {
                 throw new Exception("Unable to attach entity, the entity type does not belong to this context.");
             }
