@@ -64,7 +64,8 @@ namespace Prompt.Data.Entity
         /// <returns>The requested data.</returns>
         DataTable ExecuteDataTable(string sql);
         /// <summary>
-        /// A DataTable variant of ExecuteDataTable that exists alongside it.
+        /// Like ExecuteDataTable, but a failure while filling is swallowed and the table comes back
+        /// with the rows read so far.
         /// </summary>
         DataTable ExecuteNEDataTable(string sql);
         Task<DataTable> ExecuteDataTableAsync(string sql);
