@@ -27,7 +27,7 @@ namespace LorbeRo.Prompt
         {
             try
             {
-                string Orders = "", OrdersStatus = "";
+                string fileTimeStampExt = "", existingPath = "";
                 int count = 0;
                 string folder = Folder;
                 if (!string.IsNullOrEmpty(folder))
@@ -40,21 +40,21 @@ namespace LorbeRo.Prompt
 
                     // File stem is the user id plus the current hour, e.g. user 42 at 14:00 on 5
                     // Mar 2024 gives "42_24030514." before the three-digit counter is added.
-                    Orders = folder + "\\" + UserId + "_" + DateTime.Now.ToString("yyMMddHH.");
-                    OrdersStatus = folder + "\\PROCESSD\\" + UserId + "_" + DateTime.Now.ToString("yyMMddHH.");
+                    fileTimeStampExt = folder + "\\" + UserId + "_" + DateTime.Now.ToString("yyMMddHH.");
+                    existingPath = folder + "\\PROCESSD\\" + UserId + "_" + DateTime.Now.ToString("yyMMddHH.");
                     count = 0;
                     while (true)
                     {
                         // The counter advances until the name is free both in Orders and in
                         // Orders\PROCESSD, so a file already moved to PROCESSD is never
                         // overwritten; the first run in an hour gets "000", the next "001".
-                        if (!File.Exists(CommonUtils.RootFileNameAndEnsureTargetFolderExists(Orders + count.ToString("000"))) && !File.Exists(CommonUtils.RootFileNameAndEnsureTargetFolderExists(OrdersStatus + count.ToString("000"))))
+                        if (!File.Exists(CommonUtils.RootFileNameAndEnsureTargetFolderExists(fileTimeStampExt + count.ToString("000"))) && !File.Exists(CommonUtils.RootFileNameAndEnsureTargetFolderExists(existingPath + count.ToString("000"))))
                         {
                             break;
                         }
                         count++;
                     }
-                    Orders = Orders + count.ToString("000");
+                    fileTimeStampExt = fileTimeStampExt + count.ToString("000");
 
                     List<Orders> pending = new List<Orders>();
 
@@ -95,7 +95,7 @@ namespace LorbeRo.Prompt
                         }
                     }
 
-                    List<DownloadStatus> pstatus = new List<DownloadStatus>();
+                    List<DownloadStatus> downloadStatuses = new List<DownloadStatus>();
                     if (pending != null && pending.Count > 0)
                     {
                         Utils.InserLogPharmarack(string.Format("Pharmarack Order Count: {0}", pending.Count));
@@ -119,13 +119,13 @@ namespace LorbeRo.Prompt
                         dt.Columns.Add("Username");
                         dt.Columns.Add("OrderBy");
                         dt.Columns.Add("OrderRemarks");
-                        var OrderStatus = new List<OrderStatus>();
+                        var orderStatuses = new List<OrderStatus>();
                         foreach (Orders d in pending)
                         {
                             // One confirmation entry is queued per order, not per item line, with
                             // FirmId always "1" and the local time in yyyy/MM/dd HH:mm:ss.
-                            pstatus.Add(new DownloadStatus() { FirmId = "1", OrderNo = d.OrderNo, Status = "Uploaded", UploadDate = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") });
-                            OrderStatus.Add(new OrderStatus()
+                            downloadStatuses.Add(new DownloadStatus() { FirmId = "1", OrderNo = d.OrderNo, Status = "Uploaded", UploadDate = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") });
+                            orderStatuses.Add(new OrderStatus()
                             {
                                 VendorId = "Pharmarack",
                                 Supplier = RalnoLia.Core.Global.CurrentCompany?.Name ?? "",
@@ -198,16 +198,16 @@ namespace LorbeRo.Prompt
                             // The CSV is written before the platform is told the orders were taken,
                             // and removed when it does not accept the confirmation, so an order
                             // that fails to confirm gets no file on this run.
-                            CommonUtils.WriteCSV(dt, Orders);
-                            if (!ConfirmDownload(pstatus, url, UserId))
+                            CommonUtils.WriteCSV(dt, fileTimeStampExt);
+                            if (!ConfirmDownload(downloadStatuses, url, UserId))
                             {
-                                File.Delete(CommonUtils.RootFileNameAndEnsureTargetFolderExists(Orders));
+                                File.Delete(CommonUtils.RootFileNameAndEnsureTargetFolderExists(fileTimeStampExt));
                             }
                             try
                             {
                                 // History reporting runs whether or not the confirmation
                                 // succeeded, and its failures never stop the method.
-                                UpdateStatus(OrderStatus);
+                                UpdateStatus(orderStatuses);
                             }
                             catch
                             {

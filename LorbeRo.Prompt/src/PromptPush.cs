@@ -691,8 +691,7 @@ namespace LorbeRo.Prompt
         {
             try
             {
-                var folder = Folder;
-                folder = Path.Combine(folder, "Statements");
+                var folder = Path.Combine(Folder, "Statements");
                 // A missing Statements folder counts as "nothing to do" but is reported as false.
                 if (!CommonUtils.FolderExist(folder)) return false;
                 Utils.InserLog("Uploading SSLiveStatements ...", "InfoSync");
@@ -882,25 +881,25 @@ namespace LorbeRo.Prompt
             var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InfoServer", "Export");
             string fileType = string.Empty;
             string file = string.Empty;
-            string ud = (e.UserState != null) ? Convert.ToString(e.UserState) : "";
-            string[] s = ud.Split('|');
+            string userState = (e.UserState != null) ? Convert.ToString(e.UserState) : "";
+            string[] parts = userState.Split('|');
             // A UserState with no "|" gives only a type. The file stays empty, which later makes
             // Utils.ToLong(file) the input and skips the success move.
-            if (s.Length == 1)
+            if (parts.Length == 1)
             {
-                fileType = s[0];
+                fileType = parts[0];
             }
-            else if (s.Length > 1)
+            else if (parts.Length > 1)
             {
-                fileType = s[0];
-                file = s[1];
+                fileType = parts[0];
+                file = parts[1];
             }
             // For 500 and 206, only responses that name a known content problem mark the file
             // invalid. Other server errors leave the row untouched, still in "Processing".
             if (e.HttpResponse.StatusCode == HttpStatusCode.InternalServerError ||
                 e.HttpResponse.StatusCode == HttpStatusCode.PartialContent)
             {
-                Utils.InserLog($"Sync {ud}: Async Exception: {e.HttpResponse.Content}", "InfoSync");
+                Utils.InserLog($"Sync {userState}: Async Exception: {e.HttpResponse.Content}", "InfoSync");
 
 
                 // The first checks, and the last three, lower-case the response. The two stockist
@@ -923,7 +922,7 @@ namespace LorbeRo.Prompt
                 return;
             }
 
-            Utils.InserLog($"Sync {ud}: StatusCode:{e.HttpResponse.StatusCode}!", "InfoSync");
+            Utils.InserLog($"Sync {userState}: StatusCode:{e.HttpResponse.StatusCode}!", "InfoSync");
 
             // 200 and 204 both count as success. Every other status, apart from the 500/206
             // handled above, sends a queue row back to Fresh for retry, while statement files stay
@@ -931,7 +930,7 @@ namespace LorbeRo.Prompt
             if (e.HttpResponse.StatusCode == HttpStatusCode.OK ||
                 e.HttpResponse.StatusCode == HttpStatusCode.NoContent)
             {
-                Utils.InserLog($"Sync {ud}: Async Success!", "InfoSync");
+                Utils.InserLog($"Sync {userState}: Async Success!", "InfoSync");
 
                 if (!string.IsNullOrEmpty(file) && !string.IsNullOrEmpty(folder))
                 {
@@ -964,7 +963,7 @@ namespace LorbeRo.Prompt
                 var inArray = new byte[stream.Length];
 
                 // The (int) cast limits this to files under 2 GB.
-                var content = stream.Read(inArray, 0, (int)stream.Length);
+                stream.Read(inArray, 0, (int)stream.Length);
 
                 return inArray;
             }

@@ -923,8 +923,7 @@ namespace LorbeRo.Prompt
             var jsonString = JsonConvert.SerializeObject(Content);
             var filePath = BasePath + "\\" + Path.GetFileNameWithoutExtension(FileName) + "_json.txt";
             File.WriteAllText(filePath, jsonString);
-            var FilesPath = Archive(BasePath, filePath);
-            return FilesPath;
+            return Archive(BasePath, filePath);
         }
 
         public static string Archive(string path, string filename)

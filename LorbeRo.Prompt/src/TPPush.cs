@@ -64,9 +64,9 @@ namespace LorbeRo.Prompt
                             request.Headers.Add("accept", "application/json");
                             var jsonData = JsonConvert.SerializeObject(pending);
                             request.Content = new StringContent(jsonData, Encoding.UTF8, "application/json");
-                            var postTask = await client.SendAsync(request);
-                            Utils.InserLogTPModule(string.Format("TPPush Products Response {0}", postTask.Content.ReadAsStringAsync().Result));
-                            if (!postTask.IsSuccessStatusCode)
+                            var response = await client.SendAsync(request);
+                            Utils.InserLogTPModule(string.Format("TPPush Products Response {0}", response.Content.ReadAsStringAsync().Result));
+                            if (!response.IsSuccessStatusCode)
                             {
                                 return false;
                             }
@@ -115,20 +115,20 @@ namespace LorbeRo.Prompt
             string fileName = string.Empty;
             string UserState = Convert.ToString(e.UserState);
 
-            string[] Arr = UserState.Split('|');
+            string[] parts = UserState.Split('|');
             string Distributor = string.Empty;
 
-            if (Arr.Length == 1)
+            if (parts.Length == 1)
             {
-                FolderName = Arr[0];
+                FolderName = parts[0];
             }
-            else if (Arr.Length > 1)
+            else if (parts.Length > 1)
             {
-                FolderName = Arr[0];
-                fileName = Arr[1];
-                if (Arr.Length > 2)
+                FolderName = parts[0];
+                fileName = parts[1];
+                if (parts.Length > 2)
                 {
-                    Distributor = Arr[2];
+                    Distributor = parts[2];
                 }
             }
 
