@@ -138,10 +138,10 @@ namespace LorbeRo
                 System.Security.Cryptography.SymmetricAlgorithm alg = CryptoTools.CreateSymmetricCryptoProvider("3DES");
                 request.Headers.Add("X-CY_SHARED_KEY", EncryptDecryptTool.Encrypt(Convert.ToBase64String(alg.Key), "<SHARED_KEY_PASSWORD>"));
                 request.Headers.Add("X-CY_SHARED_IV", EncryptDecryptTool.Encrypt(Convert.ToBase64String(alg.IV), "<SHARED_KEY_PASSWORD>"));
-                Stream EncryptedCompressedStream = CryptoTools.GetEncryptedStream(compressedStream, alg);
+                Stream encryptedCompressedStream = CryptoTools.GetEncryptedStream(compressedStream, alg);
 
-                byte[] buffer = new byte[EncryptedCompressedStream.Length];
-                EncryptedCompressedStream.Read(buffer, 0, buffer.Length);
+                byte[] buffer = new byte[encryptedCompressedStream.Length];
+                encryptedCompressedStream.Read(buffer, 0, buffer.Length);
                 return buffer;
                 #endregion
 
@@ -166,10 +166,10 @@ namespace LorbeRo
                 System.Security.Cryptography.SymmetricAlgorithm alg = CryptoTools.CreateSymmetricCryptoProvider("3DES");
                 request.Headers.Add("X-CY_SHARED_KEY", EncryptDecryptTool.Encrypt(Convert.ToBase64String(alg.Key), "<SHARED_KEY_PASSWORD>"));
                 request.Headers.Add("X-CY_SHARED_IV", EncryptDecryptTool.Encrypt(Convert.ToBase64String(alg.IV), "<SHARED_KEY_PASSWORD>"));
-                Stream EncryptedCompressedStream = CryptoTools.GetEncryptedStream(compressedStream, alg);
+                Stream encryptedCompressedStream = CryptoTools.GetEncryptedStream(compressedStream, alg);
 
-                byte[] buffer = new byte[EncryptedCompressedStream.Length];
-                EncryptedCompressedStream.Read(buffer, 0, buffer.Length);
+                byte[] buffer = new byte[encryptedCompressedStream.Length];
+                encryptedCompressedStream.Read(buffer, 0, buffer.Length);
                 return buffer;
                 #endregion
 
@@ -191,24 +191,22 @@ namespace LorbeRo
                     System.Security.Cryptography.SymmetricAlgorithm cryptoProvider = CryptoTools.CreateSymmetricCryptoProvider("3DES");
 
                     IEnumerable<string> args;
-                    string _key = "";
                     Headers.TryGetValues("X-CY_SHARED_KEY", out args);
-                    _key = args.First().ToString();
-                    string _iv = "";
+                    string key = args.First();
                     Headers.TryGetValues("X-CY_SHARED_IV", out args);
-                    _iv = args.First().ToString();
+                    string iv = args.First();
 
 
-                    cryptoProvider.Key = Convert.FromBase64String(EncryptDecryptTool.Decrypt(_key, "<SHARED_KEY_PASSWORD>"));
-                    cryptoProvider.IV = Convert.FromBase64String(EncryptDecryptTool.Decrypt(_iv, "<SHARED_KEY_PASSWORD>"));
+                    cryptoProvider.Key = Convert.FromBase64String(EncryptDecryptTool.Decrypt(key, "<SHARED_KEY_PASSWORD>"));
+                    cryptoProvider.IV = Convert.FromBase64String(EncryptDecryptTool.Decrypt(iv, "<SHARED_KEY_PASSWORD>"));
                     stream = CryptoTools.GetDecryptedStream(memoryStream, cryptoProvider);
                 }
 
                 #region Decompress Data
 
-                IEnumerable<string> args1;
-                string compressionEnabledHeader = ""; if (Headers.TryGetValues("X-CY_COMPRESSION_ENABLED", out args1)) compressionEnabledHeader = args1.First().ToString();
-                string compressionMethodHeader = ""; if (Headers.TryGetValues("X-CY_COMPRESSION_METHOD", out args1)) compressionMethodHeader = args1.First().ToString();
+                IEnumerable<string> headerValues;
+                string compressionEnabledHeader = ""; if (Headers.TryGetValues("X-CY_COMPRESSION_ENABLED", out headerValues)) compressionEnabledHeader = headerValues.First();
+                string compressionMethodHeader = ""; if (Headers.TryGetValues("X-CY_COMPRESSION_METHOD", out headerValues)) compressionMethodHeader = headerValues.First();
 
                 if (Headers.Contains("X-CY_COMPRESSION_ENABLED") && Utils.ToBoolean(compressionEnabledHeader))
                 {
@@ -244,8 +242,7 @@ namespace LorbeRo
                     {
                         if (!String.IsNullOrEmpty(line.Trim()))
                         {
-                            List<object> rowValues = null;
-                            rowValues = line.Split('|').ToList<object>();
+                            List<object> rowValues = line.Split('|').ToList<object>();
                             if (i == 0)
                             {
                                 foreach (object rowValue in rowValues)
@@ -527,7 +524,7 @@ namespace LorbeRo
         }
         public static DataTable RemoveInvalids(DataTable dt)
         {
-            Regex urlRegex = new Regex(@"[^ -~]", RegexOptions.Compiled);
+            Regex nonPrintableRegex = new Regex(@"[^ -~]", RegexOptions.Compiled);
             Regex pipeRegex = new Regex(@"[|]", RegexOptions.Compiled);
             foreach (DataRow row in dt.Rows)
             {
@@ -536,9 +533,9 @@ namespace LorbeRo
                     if (dc.DataType == typeof(string))
                     {
                         string value = string.Format("{0}", row[dc]);
-                        if (urlRegex.IsMatch(value))
+                        if (nonPrintableRegex.IsMatch(value))
                         {
-                            row[dc] = urlRegex.Replace(value, "");
+                            row[dc] = nonPrintableRegex.Replace(value, "");
                         }
                         value = string.Format("{0}", row[dc]);
                         if (pipeRegex.IsMatch(value))
